@@ -1,0 +1,7 @@
+namespace SpeechService.Common.Service.Model
+{
+    /// <summary>
+    /// Records which component created the database context.
+    /// </summary>
+    public enum DbContextCallOrigin { SpeechLiveWebService, SpeechLiveServiceConnector };
+}

@@ -1,0 +1,20 @@
+using Zentevik = PSP;
+using System;
+using System.IO;
+
+namespace SpeechService.SpeechLiveServiceConnector.Helpers
+{
+    public class DictationFileNameHelper
+    {
+        public string GetSpeechServiceTempRootPath()
+        {
+            Zentevik.SpeechExec.Trace.LogEnter(nameof(DictationFileNameHelper), nameof(GetSpeechServiceTempRootPath));
+
+            // Resolves under the profile of the account running the process, so it differs between
+            // console and service runs.
+            string tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"SEE_ESS");
+
+            return tempPath;
+        }
+    }
+}

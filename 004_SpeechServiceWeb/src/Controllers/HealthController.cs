@@ -1,0 +1,9 @@
+namespace SpeechService.Web.Controllers
+{
+    /// <summary>
+    /// Rest controller for HealthControllerImpl
+    /// </summary>
+    public class HealthController : Impl.RestControllers.Testing.HealthControllerImpl
+    {
+    }
+}
