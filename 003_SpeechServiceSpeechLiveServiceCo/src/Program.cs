@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.ServiceProcess;
-using Zentevik = PSP;
 
 namespace SpeechService.SpeechLiveServiceConnector
 {
@@ -12,7 +11,7 @@ namespace SpeechService.SpeechLiveServiceConnector
         /// </summary>
         static void Main(string[] args)
         {
-            Zentevik.SpeechExec.Trace.Log("Starting SpeechService.SpeechLiveServiceConnector");
+            Zentevik.GALNENIA.SpeechExec.Trace.Log("Starting SpeechService.SpeechLiveServiceConnector");
 
             // Passing "console" as the first argument (case-insensitive) runs the workers in this
             // process until ENTER is pressed; any other arguments start the Windows service.
@@ -20,7 +19,7 @@ namespace SpeechService.SpeechLiveServiceConnector
             {
                 Console.WriteLine("Zentevik SpeechExec Enterprise SpeechLive Service");
                 Console.WriteLine(" starting");
-                Zentevik.SpeechExec.Trace.Log("Creating ServiceRunner main instance");
+                Zentevik.GALNENIA.SpeechExec.Trace.Log("Creating ServiceRunner main instance");
                 ServiceRunner runner = new ServiceRunner();
 
                 bool started = false;

@@ -4,14 +4,12 @@ using System.Threading.Tasks;
 using SpeechService.Common.Service;
 using SpeechService.Common.Service.Startup;
 using SpeechService.SpeechLiveServiceConnector.QueueProcessing;
-using Zentevik = PSP;
 
 using SpeechService.SpeechLiveServiceConnector.Helpers;
 using SpeechService.SpeechLiveServiceConnector.LiveAccountManagement;
 using SpeechService.Common.Service.Model;
 using Enterprise.ServiceCommon.Helper;
 using SpeechService.Common.Service.Model.Data;
-using SpeechService.Common.Service.ExecutionRefreshService;
 using System.Diagnostics;
 
 namespace SpeechService.SpeechLiveServiceConnector
@@ -26,13 +24,13 @@ namespace SpeechService.SpeechLiveServiceConnector
 
         public ServiceRunner()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(ServiceRunner));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(ServiceRunner));
             _serviceStopTokenSource = new CancellationTokenSource();
         }
 
         private void ServiceStartup()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(ServiceStartup));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(ServiceStartup));
 
             // Only opens and disposes a database context; a failure is logged and startup
             // continues.
@@ -48,7 +46,7 @@ namespace SpeechService.SpeechLiveServiceConnector
 
         private void UpdateServiceUserName()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(UpdateServiceUserName));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(UpdateServiceUserName));
             try
             {
                 using (Entities context = new ModelHelper().GetDBContext(DbContextCallOrigin.Service))
@@ -58,16 +56,16 @@ namespace SpeechService.SpeechLiveServiceConnector
             }
             catch
             {
-                Zentevik.SpeechExec.Trace.LogError("ServiceStartup.UpdateServiceUserName resulted an error. Possible reasons: DB connection not specified or DB is not accessible.");
+                Zentevik.GALNENIA.SpeechExec.Trace.LogError("ServiceStartup.UpdateServiceUserName resulted an error. Possible reasons: DB connection not specified or DB is not accessible.");
             }
         }
 
         public void Start()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(Start));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(Start));
 
             //initialize background purge mechanism
-            PSP.SpeechExec.Common.Utility.BackgroundPurgeHelper.Initialize();           
+            Zentevik.GALNENIA.SpeechExec.Common.Utility.BackgroundPurgeHelper.Initialize();           
 
             // start check of Database configuration and custom configuration ("fire and forget" task)
             StartupHandler.StartConfigurationChecker(ServiceStartup, _serviceStopTokenSource.Token);
@@ -75,9 +73,9 @@ namespace SpeechService.SpeechLiveServiceConnector
 
         public void Stop()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(Stop));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(Stop));
 
-            PSP.SpeechExec.Common.Utility.BackgroundPurgeHelper.Deinitialize();
+            Zentevik.GALNENIA.SpeechExec.Common.Utility.BackgroundPurgeHelper.Deinitialize();
 
             // The token is passed to the worker tasks only at creation; the loops never check it,
             // so cancelling does not end a worker that is already running.
@@ -88,7 +86,7 @@ namespace SpeechService.SpeechLiveServiceConnector
 
         private void StartLiveAccountCacheUpdater()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(StartLiveAccountCacheUpdater));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(StartLiveAccountCacheUpdater));
             // Each loop pass logs and swallows any exception, so one failed pass never stops later
             // passes.
             Task accountCacheWorkerTask = new Task(() =>
@@ -105,7 +103,7 @@ namespace SpeechService.SpeechLiveServiceConnector
                     }
                     catch(Exception ex)
                     {
-                        Zentevik.SpeechExec.Trace.LogError(ex);
+                        Zentevik.GALNENIA.SpeechExec.Trace.LogError(ex);
                     }
 
                     // A value of 30 sleeps 30 000 ms. Values above about 2 147 483 seconds
@@ -119,7 +117,7 @@ namespace SpeechService.SpeechLiveServiceConnector
 
         private void StartQueueProcessors()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(StartQueueProcessors));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(StartQueueProcessors));
 
             // USP queue worker
             Task uploadQueueWorkerTask = new Task(() =>
@@ -135,7 +133,7 @@ namespace SpeechService.SpeechLiveServiceConnector
                     }
                     catch (Exception e)
                     {
-                        PSP.SpeechExec.Trace.LogError(e);
+                        Zentevik.GALNENIA.SpeechExec.Trace.LogError(e);
                     }
 
                     Thread.Sleep(processDelaySeconds * 1000);
@@ -157,7 +155,7 @@ namespace SpeechService.SpeechLiveServiceConnector
                     }
                     catch (Exception e)
                     {
-                        PSP.SpeechExec.Trace.LogError(e);
+                        Zentevik.GALNENIA.SpeechExec.Trace.LogError(e);
                     }
 
                     Thread.Sleep(processDelaySeconds * 1000);
@@ -180,7 +178,7 @@ namespace SpeechService.SpeechLiveServiceConnector
                     }
                     catch (Exception e)
                     {
-                        PSP.SpeechExec.Trace.LogError(e);
+                        Zentevik.GALNENIA.SpeechExec.Trace.LogError(e);
                     }
                     Thread.Sleep(processDelaySeconds * 1000);
                 }

@@ -1,4 +1,5 @@
 using SpeechService.Common.Data;
+using SpeechService.Common.Service.Common;
 using SpeechService.Common.Service.DataAccess;
 using SpeechService.Common.Service.Model;
 using SpeechService.Common.Service.Model.Data;
@@ -41,7 +42,7 @@ namespace SpeechService.Common.Service.Helpers
                 // location, user, state and queue times are refreshed.
                 dictationInDB.LocalFullFileSpec = dict.DictationUri;
                 dictationInDB.LocalQueuedByUserName = author;
-                dictationInDB.LocalQueueState = (int)DBDictationQueueState.Queued;
+                dictationInDB.LocalQueueState = (int)SpeechServiceQueueState.Queued;
                 dictationInDB.QueuedAtLocalTime = DateTime.Now;
                 dictationInDB.QueuedAtUtc = DateTime.UtcNow;
             }
@@ -54,7 +55,7 @@ namespace SpeechService.Common.Service.Helpers
                 newDictation.LocalQueuedByUserName = author;
                 // A new row gets a fresh random pseudo hierarchy.
                 newDictation.LivePseudoHierarchy = Guid.NewGuid();
-                newDictation.LocalQueueState = (int)DBDictationQueueState.Queued;
+                newDictation.LocalQueueState = (int)SpeechServiceQueueState.Queued;
                 newDictation.QueuedAtLocalTime = DateTime.Now;
                 newDictation.QueuedAtUtc = DateTime.UtcNow;
                 dictationRepository.InsertDictation(newDictation);

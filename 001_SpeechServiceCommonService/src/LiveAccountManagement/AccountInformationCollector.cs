@@ -7,7 +7,6 @@ using SpeechService.Common.Service.DataAccess.Repositories;
 using SpeechService.Common.Service.Exceptions.AccountExceptions;
 using SpeechService.Common.Service.Model;
 using SpeechService.Common.Service.Model.Data;
-using SpeechService.Common.Service.Parser;
 using SpeechService.Common.Service.SELiveBroker;
 using SpeechService.Common.Service.WebDriveServer;
 using System;

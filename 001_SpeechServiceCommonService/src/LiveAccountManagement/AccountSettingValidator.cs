@@ -35,7 +35,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                     case enDictationState.QUEUED_FOR_TRANSCRIPTION:
                         if (!speechServiceSettings.IsTSEnabled)
                         {
-                            validity = isGroupSetting ? AccountSettingValidity.TSNotEnabledForGroup : AccountSettingValidity.TSNotEnabledForGroupAuthorAccount;
+                            validity = isGroupSetting ? AccountSettingValidity.TSNotEnabledForGroup : AccountSettingValidity.TSNotEnabledForService;
                         }
                         else
                         {
@@ -43,14 +43,14 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                             // transcription to be enabled.
                             if (numberOfSpeakers > NumberOfSpeakers.Unknown_One && !speechServiceSettings.IsMultiSpeakerTSEnabled)
                             {
-                                validity = isGroupSetting ? AccountSettingValidity.TSMultiSpkrNotEnabledForGroup : AccountSettingValidity.TSMultiSpkrNotEnabledForGroupAuthorAccount;
+                                validity = isGroupSetting ? AccountSettingValidity.TSMultiSpeakerNotEnabledForGroup : AccountSettingValidity.TSMultiSpeakerNotEnabledForService;
                             }
                         }
                         break;
                     case enDictationState.QUEUED_FOR_SR:
                         if (!speechServiceSettings.IsSREnabled)
                         {
-                            validity = isGroupSetting ? AccountSettingValidity.NDEVNotEnabledForGroup : AccountSettingValidity.NDEVNotEnabledForGroupAuthorAccount;
+                            validity = isGroupSetting ? AccountSettingValidity.SRNotEnabledForGroup : AccountSettingValidity.SRNotEnabledForService;
                         }
                         else
                         {
@@ -59,7 +59,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                             // recognition being disabled.
                             if (!speechServiceSettings.AllowedSRLanguageCodes.Any(lang => lang == seLiveLanguageCode6Char))
                             {
-                                validity = isGroupSetting ? AccountSettingValidity.NDEVNotEnabledForGroup : AccountSettingValidity.NDEVNotEnabledForGroupAuthorAccount;
+                                validity = isGroupSetting ? AccountSettingValidity.SRNotEnabledForGroup : AccountSettingValidity.SRNotEnabledForService;
                             }
                         }
                         break;

@@ -2,6 +2,7 @@ using System.IO;
 using Zentevik.GALNENIA.SpeechExec.Core;
 using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 using Zentevik.GALNENIA.SpeechExec.DictController;
+using Zentevik.GALNENIA.SpeechExec.DictController.DictationControlInterface;
 using Zentevik.GALNENIA.SpeechExec;
 
 namespace SpeechService.SpeechLiveServiceConnector.Controllers

@@ -1,7 +1,6 @@
 using SpeechService.Common.Service.DataAccess.Repositories;
 using SpeechService.Common.Service.Model;
 using SpeechService.Common.Service.Model.Data;
-using PSP.SpeechExec.Core.Interfaces;
 
 namespace SpeechService.SpeechLiveServiceConnector.Helpers
 {
@@ -12,7 +11,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
     {
         public static int GetSettingIntValue(string settingID, int fallbackValue, Entities context=null)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(ConfigurationHelper), nameof(GetSettingIntValue));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ConfigurationHelper), nameof(GetSettingIntValue));
             int ret = fallbackValue;
             try
             {

@@ -1,4 +1,3 @@
-using Zentevik = PSP;
 using System;
 using System.IO;
 
@@ -8,7 +7,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
     {
         public string GetSpeechServiceTempRootPath()
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(DictationFileNameHelper), nameof(GetSpeechServiceTempRootPath));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(DictationFileNameHelper), nameof(GetSpeechServiceTempRootPath));
 
             // Resolves under the profile of the account running the process, so it differs between
             // console and service runs.

@@ -5,18 +5,16 @@ using SpeechService.Common.Service.WebDriveServer;
 using SpeechService.Common.Service.DataAccess;
 using SpeechService.Common.Service.DataAccess.Repositories;
 using SELive.Service.Logic.Controllers;
-using PSP.SpeechExec.Common;
-using PSP.SpeechExec.Common.Utility;
-using PSP.SpeechExec.Core.Extensions;
-using PSP.SpeechExec.DictController;
-using PSP.SpeechExec.DictController.DictationControlInterface;
+using Zentevik.GALNENIA.SpeechExec.Common;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.DictController;
+using Zentevik.GALNENIA.SpeechExec.DictController.DictationControlInterface;
 using SpeechService.Common.Service.Exceptions.FileExceptions;
 using SpeechService.Common.Service.Helpers;
 using SpeechService.Common.Service.Exceptions.AccountExceptions;
 using SpeechService.Common.Service.Common;
 using SpeechService.Common.Service.Resources;
-using PSP.SpeechExec.Common.Enums;
-using PSP.SpeechExec.Common.Exceptions;
+using Zentevik.GALNENIA.SpeechExec.Common.Enums;
 using Enterprise.ServiceCommon.Helper;
 using System;
 using System.Diagnostics;
@@ -24,7 +22,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-using Zentevik = PSP;
 
 namespace SpeechService.SpeechLiveServiceConnector.Helpers
 {
@@ -46,7 +43,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
             byte[] expectedFileHash,
             string sessionInfo)
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(DictationHelper), nameof(UploadFileChunks), "dictationFilePath: {0}", dictationFilePath);
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(DictationHelper), nameof(UploadFileChunks), "dictationFilePath: {0}", dictationFilePath);
 
             string fileName = Path.GetFileName(dictationFilePath); // to get fileName, it should NOT have a backslash            
 
@@ -107,7 +104,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
                                 catch
                                 {
                                     totalTiming.Stop();
-                                    Zentevik.SpeechExec.Trace.Log($"UploadFileChunks attempt #{currentUploadRetry} took {totalTiming.ElapsedMilliseconds} millisecs");
+                                    Zentevik.GALNENIA.SpeechExec.Trace.Log($"UploadFileChunks attempt #{currentUploadRetry} took {totalTiming.ElapsedMilliseconds} millisecs");
 
                                     if (currentUploadRetry == MaxUploadChunkRetryCount - 1)
                                     {
@@ -148,7 +145,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
 
         public static void DownloadFileChunks(AzureRegionalServiceController azureController, string fileName, FileTransferToken fileTransferToken, string localFolderPath, string sessionInfo)
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(DictationHelper), nameof(DownloadFileChunks), "{0}", fileName);
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(DictationHelper), nameof(DownloadFileChunks), "{0}", fileName);
 
             string localFilePath = Path.Combine(localFolderPath, fileName);
             // Data goes to a .tmp file first, so the final name only appears once the file is
@@ -229,8 +226,8 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
                                     throw; // throw regardless of exception type
                                 }
 
-                                Zentevik.SpeechExec.Trace.Log("SharedAccessSignature expired. Blob reference: " + transferTokenName + ", local file name: " + localFilePath);
-                                Zentevik.SpeechExec.Trace.LogError(ex);
+                                Zentevik.GALNENIA.SpeechExec.Trace.Log("SharedAccessSignature expired. Blob reference: " + transferTokenName + ", local file name: " + localFilePath);
+                                Zentevik.GALNENIA.SpeechExec.Trace.LogError(ex);
                             }
                         }
                     }
@@ -268,7 +265,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
         public static void DequeueDictation(DictationInformation dictInfo, DictationRepository dictationRepository, DICTATION dictation,
             SpeechLiveServiceRejectReasonCode errorCode, string errorText, enDictationState state = enDictationState.DictationRejected)
         {
-            Zentevik.SpeechExec.Trace.LogEnter(nameof(DictationHelper), nameof(DequeueDictation));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(DictationHelper), nameof(DequeueDictation));
 
             try
             {
@@ -286,7 +283,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
                 }
                 catch (Exception e)
                 {
-                    Zentevik.SpeechExec.Trace.LogError("Failed to add Enterprise only dictation properties!,", e);
+                    Zentevik.GALNENIA.SpeechExec.Trace.LogError("Failed to add Enterprise only dictation properties!,", e);
                 }
 
                 // The file is saved before the row is removed, so a failed save keeps the
@@ -297,7 +294,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
             }
             catch (Exception exc)
             {
-                Zentevik.SpeechExec.Trace.LogError("An error occured when dequeuing the dictation " + dictation?.LocalFullFileSpec + ".", null);
+                Zentevik.GALNENIA.SpeechExec.Trace.LogError("An error occured when dequeuing the dictation " + dictation?.LocalFullFileSpec + ".", null);
                 // `throw (exc)` resets the stack trace to this line.
                 throw (exc);
             }

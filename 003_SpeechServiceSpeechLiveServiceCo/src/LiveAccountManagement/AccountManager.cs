@@ -4,13 +4,12 @@ using SpeechService.Common.Service.Exceptions.AccountExceptions;
 using SpeechService.Common.Service.LiveAccountManagement;
 using SpeechService.Common.Service.Model;
 using SpeechService.Common.Service.Model.Data;
-using PSP.SpeechExec.Core.Extensions;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using PSP.SpeechExec.Common.Utility;
-using PSP.SpeechExec.DictController;
-using PSP.SpeechExec.DictController.DictationControlInterface;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.DictController;
+using Zentevik.GALNENIA.SpeechExec.DictController.DictationControlInterface;
 using LIVEACCOUNT = SpeechService.Common.Service.Model.Data.LIVEACCOUNT;
 
 namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
@@ -32,13 +31,13 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         public AccountManager()
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(AccountManager));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(AccountManager));
             _accounts = new ConcurrentDictionary<int, LiveAccountCacheItem>();
         }
 
         public LiveAccountCacheItem GetAccount(int accountID)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(GetAccount), "accountID: {0}", accountID);
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(GetAccount), "accountID: {0}", accountID);
 
             // An ID that is not in the cache throws instead of returning null.
             if (_accounts.TryGetValue(accountID, 
@@ -53,9 +52,9 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         private void QueryFromSpeechLiveAndAddOrUpdateAccount(LIVEACCOUNT account, SettingRepository settingRepository)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateLiveAccount", "accountID: {0}", account.LiveAccountID);
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateLiveAccount", "accountID: {0}", account.LiveAccountID);
 
-            string login = PSP.SpeechExec.Common.Utility.Encryption.I.DecryptString(account.LiveAccountUserEmailEnc);
+            string login = Zentevik.GALNENIA.SpeechExec.Common.Utility.Encryption.I.DecryptString(account.LiveAccountUserEmailEnc);
             // The e-mail is decrypted here, but the password is passed on still in its stored
             // form.
             string password = account.LiveAccountUserPwdEnc;
@@ -72,7 +71,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
             }
             catch (Exception ex)
             {
-                PSP.SpeechExec.Trace.LogError(ex);
+                Zentevik.GALNENIA.SpeechExec.Trace.LogError(ex);
             }
 
             AddOrUpdateAccount(account.LiveAccountID, accountCacheItem);
@@ -80,7 +79,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         private void AddOrUpdateAccount(int accountID, LiveAccountCacheItem newCacheItem)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateAccount", "accountID: {0}", accountID);
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateAccount", "accountID: {0}", accountID);
 
             // Validation throws for incomplete items, so an invalid result aborts
             // UpdateAllAccounts for the remaining accounts.
@@ -114,7 +113,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
                         // The outdated item is kept, not removed, so GetAccount still finds it;
                         // FindSuitableAccountForDictation skips it because its state is not
                         // Active.
-                        existingCacheItem.State = Common.Service.Common.LiveAccountCacheItemState.OutDated;
+                        existingCacheItem.State = Common.Service.Common.LiveAccountCacheItemState.LastRefreshFailed;
                     }
 
                     return existingCacheItem;
@@ -125,7 +124,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         private void ValidateLiveAccountCacheItem(LiveAccountCacheItem accountCacheItem)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(ValidateLiveAccountCacheItem));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(ValidateLiveAccountCacheItem));
             // An account ID of 0, an empty URL, an empty folder GUID or empty session info makes
             // the item unusable.
             if (accountCacheItem.AccountID == 0
@@ -139,7 +138,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         private void RemoveAccount(LIVEACCOUNT account)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateAccount", "accountID: {0}", account.LiveAccountID);
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateAccount", "accountID: {0}", account.LiveAccountID);
 
             if (!_accounts.TryRemove(account.LiveAccountID, out LiveAccountCacheItem accountCacheItem))
             {
@@ -150,7 +149,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         public void UpdateAllAccounts()
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(UpdateAllAccounts));
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), nameof(UpdateAllAccounts));
 
             using (Entities context = new ModelHelper().GetDBContext(DbContextCallOrigin.Service))
             {
@@ -162,7 +161,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
                     // is empty.
                     if (account.ValidUntilDateTimeUtc == null 
                         || account.ValidUntilDateTimeUtc > DateTime.UtcNow 
-                        || context.DICTATIONs.Any(dict => dict.LiveAccountID == account.LiveAccountID && dict.LocalQueueState !=  Common.enDictationQueueState.None))
+                        || context.DICTATIONs.Any(dict => dict.LiveAccountID == account.LiveAccountID && dict.LocalQueueState != 0))
                     {
                         QueryFromSpeechLiveAndAddOrUpdateAccount(account, new SettingRepository(context));
                     }
@@ -182,19 +181,19 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
         public LiveAccountCacheItem FindSuitableAccountForDictation(DictationInformation dictInfo)
         {
-            PSP.SpeechExec.Trace.LogEnter(nameof(AccountManager), "FindSuitableAccount");
+            Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), "FindSuitableAccount");
             LiveAccountCacheItem suitableAccount = null;
             // Both queued states pick the first Active account; dictionary order decides which one
             // when several are Active.
             switch (dictInfo.State)
             {
-                case enDictationState.DictationFinished:
+                case enDictationState.QUEUED_FOR_TRANSCRIPTION:
                     suitableAccount = _accounts.Values.FirstOrDefault(acc => acc.State == 
-                        Common.Service.Common.LiveAccountCacheItemState.Active);
+                        Common.Service.Common.LiveAccountCacheItemState.LastRefreshOK);
                     break;
-                case enDictationState.DictationUploaded:
+                case enDictationState.QUEUED_FOR_SR:
                     suitableAccount = _accounts.Values.FirstOrDefault(acc =>
-                        acc.State == Common.Service.Common.LiveAccountCacheItemState.Active);
+                        acc.State == Common.Service.Common.LiveAccountCacheItemState.LastRefreshOK);
                     break;
                 default:
                     throw new Exception("The dictation is not in queued state.");

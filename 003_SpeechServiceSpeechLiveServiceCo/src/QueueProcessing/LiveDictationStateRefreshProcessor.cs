@@ -2,7 +2,7 @@ using Zentevik.GALNENIA.SpeechExec;
 using Zentevik.GALNENIA.SpeechExec.Common.Enums;
 using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 using Zentevik.GALNENIA.SpeechExec.DictController;
-using Zentevik.GALNENIA.SpeechExec.SpeechWorkFlow.QueueProviders;
+using SpeechService.Common.Service.Common;
 using SpeechService.Common.Service.Controllers;
 using SpeechService.Common.Service.DataAccess;
 using SpeechService.Common.Service.DataAccess.Repositories;
@@ -13,7 +13,6 @@ using SpeechService.Common.Service.Resources;
 using SpeechService.Common.Service.WebDriveServer;
 using SpeechService.SpeechLiveServiceConnector.Helpers;
 using SpeechService.SpeechLiveServiceConnector.LiveAccountManagement;
-using SpeechService.SpeechLiveServiceConnector.WebDriveServer;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -66,7 +65,7 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                 // Also make sure the dictation has a valid (and known) SpeechLive account id associated with it.
                 var jobsGroupByLiveAccountId =
                     dbContext.DICTATIONs.Where(dict =>
-                            dict.LocalQueueState == (int)DictationQueueState.PullDownloadQueue &&
+                            dict.LocalQueueState == (int)SpeechServiceQueueState.Uploaded &&
                             dict.LiveAccountID != null &&
                             (dict.ReceiveLastAttemptUtc == null || dict.ReceiveLastAttemptUtc < dtUtcNow5MinutesBefore))
                         .GroupBy(d => d.LiveAccountID);
@@ -134,8 +133,8 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                         // The dequeue only applies while the dictation is still in one of the
                         // pull-download states. Otherwise processing falls through to the remote
                         // state checks.
-                        if (dictation.LocalQueueState == (int)DictationQueueState.PullDownloadInProgress ||
-                            dictation.LocalQueueState == (int)DictationQueueState.PullDownloadQueue)
+                        if (dictation.LocalQueueState == (int)SpeechServiceQueueState.ReadyForReceiving ||
+                            dictation.LocalQueueState == (int)SpeechServiceQueueState.Uploaded)
                         {
                             // auto dequeue the dictation
                             DictationHelper.DequeueDictation(dictMetadataFileParser, dictationRepository,
@@ -199,7 +198,7 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                     // be checked again on a later run.
                     if ((enDictationState)dictMetadata.State == enDictationState.DictationFinished && dictMetadata.HasAttachment)
                     {
-                        DictationDBHelper.UpdateDictationInDB(dictation, dict => dict.LocalQueueState = (int)DictationQueueState.PullDownloadInProgress);
+                        DictationDBHelper.UpdateDictationInDB(dictation, dict => dict.LocalQueueState = (int)SpeechServiceQueueState.ReadyForReceiving);
                         // The state change is persisted here, whereas the transcription job ID
                         // update above has no SaveChanges call of its own in this method.
                         dictationRepository.SaveChanges();

@@ -3,7 +3,7 @@ namespace SpeechService.Web.Controllers
     /// <summary>
     /// Rest controller for HealthControllerImpl
     /// </summary>
-    public class HealthController : Impl.RestControllers.Testing.HealthControllerImpl
+    public class HealthController : Impl.RestControllers.Health.HealthControllerImpl
     {
     }
 }

@@ -109,7 +109,7 @@ namespace SpeechService.Impl.RestControllers.Dictations
                         // can update any notes or other data, without losing the queue position
                         if (dictation != null)
                         {
-                            if (dictation.LocalQueueState == (int)SpeechServiceDictationQueueState.InQueue &&
+                            if (dictation.LocalQueueState == (int)SpeechServiceQueueState.Queued &&
                                 StringHelper.compare(dictation.LocalXmlFileHashInBase64, value.LocalHashInBase64, true) &&
                                 (int)dictationInformation.State == value.RequestedState)
                             {
@@ -219,7 +219,7 @@ namespace SpeechService.Impl.RestControllers.Dictations
                         throw new HttpResponseException(HttpStatusCode.NotFound);
                     }
 
-                    if (dictation.LocalQueueState != (int)SpeechServiceDictationQueueState.InQueue)
+                    if (dictation.LocalQueueState != (int)SpeechServiceQueueState.Queued)
                     {
                         CreateErrorResponse(HttpStatusCode.BadRequest, NonLocalizedResource.ErrorDictationAlreadyProcessed, SpeechServiceDictationErrorCode.DictationAlreadyProcessed);
                     }
@@ -384,11 +384,11 @@ namespace SpeechService.Impl.RestControllers.Dictations
             SpeechService.Common.Service.Common.AccountSettingValidity validity = validator.IsValid(speechServiceSettingsFromGroupConfig, true, (enDictationState)dictation.RequestedState, (NumberOfSpeakers)dictation.NumberOfSpeakers, dictation.LanguageCode6Char);
 
             // check if global allows the settings
-            if (validity == SpeechService.Common.Service.Common.AccountSettingValidity.InvalidSpeechEnterpriseLiveGroupSettings)
+            if (validity == SpeechService.Common.Service.Common.AccountSettingValidity.Valid)
             {
                 SpeechServiceSettings globalSettings = settingRepository.GetSpeechServiceSettings();
                 validity = validator.IsValid(globalSettings, false, (enDictationState)dictation.RequestedState, (NumberOfSpeakers)dictation.NumberOfSpeakers, dictation.LanguageCode6Char);
-                if (validity != SpeechService.Common.Service.Common.AccountSettingValidity.InvalidSpeechEnterpriseLiveGroupSettings)
+                if (validity != SpeechService.Common.Service.Common.AccountSettingValidity.Valid)
                 {
                     return validity.ToSpeechLiveServiceRejectItem();
                 }

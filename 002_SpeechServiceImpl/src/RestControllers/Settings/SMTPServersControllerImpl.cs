@@ -30,7 +30,7 @@ namespace SpeechService.Impl.RestControllers.Settings
             {
                 newSMTPServerSettings.AuthenticationUsername = string.Empty;
                 newSMTPServerSettings.AuthenticationPassword = string.Empty;
-                newSMTPServerSettings.AuthenticationSecureConnectionType = SMTPSecureConnectionType.None;
+                newSMTPServerSettings.AuthenticationSecureConnectionType = SpExec.Core.Email.Profiles.SmtpSecureAuthenticationType.None;
             }
 
             //if using authentication and we receive the sentinel password, the admin hasn't changed the password, so we have to retrieve it from the db

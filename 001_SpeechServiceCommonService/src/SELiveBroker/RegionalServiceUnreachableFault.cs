@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace SpeechService.Common.Service.SELiveBroker
+{
+    /// <summary>
+    /// Fault detail: the subscription's regional service did not answer.
+    /// </summary>
+    [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/SELive.SELiveBroker.Service.Faults")]
+    public class RegionalServiceUnreachableFault
+    {
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="SE_SpeechService.Web.Startup.cs" Inherits="SpeechService.Web.WebApiApplication" Language="C#" %>
