@@ -38,8 +38,8 @@ namespace SpeechService.Common.Service.Model
             EntityConnectionStringBuilder entityBuilder = new EntityConnectionStringBuilder(connectionString);
             DbProviderFactory factory = DbConfiguration.DependencyResolver.GetService<DbProviderFactory>(entityBuilder.Provider);
             DbConnectionStringBuilder providerBuilder = new DbConnectionStringBuilder { ConnectionString = entityBuilder.ProviderConnectionString };
-            // EF binds Guid parameters as text, so Guids are stored as text too.
             providerBuilder["FailIfMissing"] = "True";
+            // EF binds Guid parameters as text, so Guids are stored as text too.
             providerBuilder["BinaryGUID"] = "False";
 
             DbConnection connection = factory.CreateConnection();

@@ -7,7 +7,5 @@ namespace SEEConfigServiceForIIS.Enums
     {
         EntireStructure,
         IdentificationFile,
-        DictationPropertiesFolder,
-        GroupsFolder,
     }
 }

@@ -57,18 +57,18 @@ namespace SEEConfigServiceForIIS.Helpers
                 return "folder";
             }
 
-            bool all = element == SEERootDirElementEnum.EntireStructure;
-            if ((all || element == SEERootDirElementEnum.IdentificationFile) && !File.Exists(Path.Combine(seeRootPath, IdentificationFileName)))
+            if (!File.Exists(Path.Combine(seeRootPath, IdentificationFileName)))
             {
                 return IdentificationFileName;
             }
 
-            if ((all || element == SEERootDirElementEnum.DictationPropertiesFolder) && !File.Exists(Path.Combine(seeRootPath, DictationPropertiesFolderName, DictationPropConfigurationFileName)))
+            bool all = element == SEERootDirElementEnum.EntireStructure;
+            if (all && !File.Exists(Path.Combine(seeRootPath, DictationPropertiesFolderName, DictationPropConfigurationFileName)))
             {
                 return Path.Combine(DictationPropertiesFolderName, DictationPropConfigurationFileName);
             }
 
-            if ((all || element == SEERootDirElementEnum.GroupsFolder) && !Directory.Exists(Path.Combine(seeRootPath, GroupsFolderName)))
+            if (all && !Directory.Exists(Path.Combine(seeRootPath, GroupsFolderName)))
             {
                 return GroupsFolderName;
             }
