@@ -10,10 +10,10 @@ namespace SpeechService.Tests.Web
         [Fact]
         public void PostHealthAnswersAliveWithServerIdAndVersion()
         {
-            var response = WebHost.Send(HttpMethod.Post, "health", "");
+            var response = Stack.Send(HttpMethod.Post, "health", "", user: null);
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Equal("SpeechLive service alive", response.Content.ReadAsStringAsync().Result);
+            Assert.Equal("SpeechLive service alive", response.Body());
             var server = response.Headers.Server.Single().Product;
             Assert.Equal("TORDALOR-Enterprise-SpeechLive-Service", server.Name);
             Assert.Equal("6.0", server.Version);
