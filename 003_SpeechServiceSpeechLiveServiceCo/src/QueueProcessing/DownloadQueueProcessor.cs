@@ -326,9 +326,8 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                     {
                         emailSubjectResID = "AttachFailedEmailSubject";
                         emailBodyResID = "AttachFailedEmailBody";
-                        // With no reason resource ID the placeholder is set to an empty string.
-                        string ErrorReasonStr =string.IsNullOrEmpty(errorReasonResID)? "" : Resources.LocalizedStrings.ResourceManager.GetString(errorReasonResID); 
-                        placeHolders.Add("ErrorReason", new EmailPlaceholderItem(ErrorReasonStr, false));
+                        // The reason is looked up in each recipient's language; with no reason resource ID the placeholder is empty.
+                        placeHolders.Add("ErrorReason", new EmailPlaceholderItem(errorReasonResID, !string.IsNullOrEmpty(errorReasonResID)));
                     }
                     else
                     {

@@ -151,8 +151,8 @@ namespace SpeechService.Impl.RestControllers.Dictations
 
                         // No more writes to the DictationMgmt.XML because that will be prohibited by the ADSpeechService user
                         // The local DB will be updated with the xml file hash, so that SEE will recognize that the state of the dictation
-                        // is being changed again by the other user.
-                        dictationMgmtXml = FileHelper.ComputeHash(dictationMgmtXmlRowFileStream).ToBase64();
+                        // is being changed again by the other user. The hash is that of the content saved below.
+                        dictationMgmtXml = FileHelper.ComputeHash(new MemoryStream(dictationInformation.GetXmlContent())).ToBase64();
 
                         DictationDBHelper.InsertOrUpdateDictationInDB(dictationRepository, value, authHelper.GetWindowsUserName(), dictationMgmtXml);
 

@@ -38,7 +38,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                 if (databaseConnectionSettings.Password == "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n")
                 {
                     databaseConnectionSettings.Password = DatabaseConnectionSettings.CreateFromConnectionString(
-                            Encryption.I.DecryptString(DbConfigFileManager.I.ReadEncryptedConnectionString()), ConnectionStringPasswordType.Encrypted)
+                            Encryption.I.DecryptString(DbConfigFileManager.I.ReadEncryptedConnectionString()), ConnectionStringPasswordType.CleartextAndDevText)
                         .Password;
                 }
                 else

@@ -134,7 +134,7 @@ namespace SpeechService.Impl.RestControllers.Settings
 
                     //update live account record
                     var liveAccountDB = liveAccountRepository.GetAccount(accountID);
-                    if (liveAccountDB == null)
+                    if (liveAccountDB == null || liveAccountDB.ValidUntilDateTimeUtc <= DateTime.UtcNow)
                     {
                         throw new LiveAccountNotFoundException();
                     }

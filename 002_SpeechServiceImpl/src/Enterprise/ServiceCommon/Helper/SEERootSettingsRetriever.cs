@@ -15,7 +15,8 @@ namespace Enterprise.ServiceCommon.Helper
     /// (Groups\&lt;group name&gt;.xml) of the SpeechExec Enterprise root folder:
     /// &lt;EnterpriseGroup&gt;&lt;Members&gt;&lt;Member&gt;DOMAIN\user&lt;/Member&gt;&lt;/Members&gt;
     /// &lt;SpeechService Enabled="true" TranscriptionService="true" MultiSpeakerTranscriptionService="false"
-    /// SpeechRecognition="true"&gt;&lt;SRLanguage&gt;eng-USA&lt;/SRLanguage&gt;&lt;/SpeechService&gt;&lt;/EnterpriseGroup&gt;
+    /// SpeechRecognition="true"&gt;&lt;SRLanguage&gt;eng-USA&lt;/SRLanguage&gt;&lt;WorkflowSubFolder&gt;Transcription&lt;/WorkflowSubFolder&gt;
+    /// &lt;/SpeechService&gt;&lt;/EnterpriseGroup&gt;
     /// </summary>
     public class SEERootSettingsRetriever
     {
@@ -32,6 +33,15 @@ namespace Enterprise.ServiceCommon.Helper
             new SEERootDirHelper().ValidateSEERootDirectoryElement(seeRootPath, SEERootDirElementEnum.EntireStructure, 0);
             _seeRootPath = seeRootPath;
             _usersGroupName = Path.GetFileNameWithoutExtension(GetGroupFilePath(userName));
+
+            // Only a power user may create the group's missing speech workflow subfolders in the root.
+            if (userRole == enWorklistUserRoleEnum.PowerUser)
+            {
+                foreach (XElement subFolder in XDocument.Load(GetGroupFilePath(userName)).Root.Elements("SpeechService").Elements("WorkflowSubFolder"))
+                {
+                    Directory.CreateDirectory(Path.Combine(seeRootPath, subFolder.Value.Trim()));
+                }
+            }
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace SpeechService.Common.Settings.Validation
 
         private static void Required(ValidationResult result, string field, string value)
         {
-            if (string.IsNullOrWhiteSpace(value))
+            if (string.IsNullOrEmpty(value))
             {
                 result.ValidationStepResults.Add(Fail(ValidationStep.RequiredValueCheck, field));
             }
