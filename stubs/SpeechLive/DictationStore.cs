@@ -73,12 +73,7 @@ namespace SpeechLive.StandIn
                 {
                     using (var blobStream = Container.GetBlockBlobReference(blobName).OpenRead())
                     {
-                        byte[] buffer = new byte[FileTransferControllerEncryptDecryptBase.ChunkSize];
-                        int read;
-                        while ((read = blobStream.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            decrypter.DoEncryptDecryptChunk(read == buffer.Length ? buffer : buffer.Take(read).ToArray());
-                        }
+                        PassChunks(blobStream, decrypter);
                     }
                 }
                 finally
@@ -101,12 +96,7 @@ namespace SpeechLive.StandIn
                 encrypter.Init(blobStream);
                 try
                 {
-                    byte[] buffer = new byte[FileTransferControllerEncryptDecryptBase.ChunkSize];
-                    int read;
-                    while ((read = fileStream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        encrypter.DoEncryptDecryptChunk(read == buffer.Length ? buffer : buffer.Take(read).ToArray());
-                    }
+                    PassChunks(fileStream, encrypter);
                 }
                 finally
                 {
@@ -114,6 +104,16 @@ namespace SpeechLive.StandIn
                     blobStream.Close();
                     encrypter.DeInit();
                 }
+            }
+        }
+
+        private static void PassChunks(Stream source, FileTransferControllerEncryptDecryptBase transfer)
+        {
+            byte[] buffer = new byte[FileTransferControllerEncryptDecryptBase.ChunkSize];
+            int read;
+            while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                transfer.DoEncryptDecryptChunk(read == buffer.Length ? buffer : buffer.Take(read).ToArray());
             }
         }
 

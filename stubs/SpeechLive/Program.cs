@@ -9,7 +9,7 @@ using System.Threading;
 namespace SpeechLive.StandIn
 {
     /// <summary>
-    /// Usage: SpeechLive.exe [data file (default speechlive.json beside the program)] [broker port] [regional port].
+    /// Usage: SpeechLive.exe [data file (default speechlive.json beside the program)].
     /// Runs until it is killed.
     /// </summary>
     public static class Program
@@ -18,10 +18,8 @@ namespace SpeechLive.StandIn
         {
             string dataFile = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "speechlive.json"));
             var store = new DictationStore(dataFile);
-            int brokerPort = args.Length > 1 ? int.Parse(args[1]) : store.Data.BrokerPort;
-            int regionalPort = args.Length > 2 ? int.Parse(args[2]) : store.Data.RegionalPort;
-            string brokerUrl = $"http://127.0.0.1:{brokerPort}/broker";
-            string regionalUrl = $"http://127.0.0.1:{regionalPort}/regional";
+            string brokerUrl = $"http://127.0.0.1:{store.Data.BrokerPort}/broker";
+            string regionalUrl = $"http://127.0.0.1:{store.Data.RegionalPort}/regional";
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue, HostNameComparisonMode = HostNameComparisonMode.Exact };
 
             var brokerHost = new ServiceHost(new BrokerService(store, regionalUrl));

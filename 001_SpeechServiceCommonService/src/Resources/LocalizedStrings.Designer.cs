@@ -7,8 +7,6 @@ namespace SpeechService.Common.Service.Resources
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
-        private static global::System.Globalization.CultureInfo resourceCulture;
-
         internal LocalizedStrings()
         {
         }
@@ -29,116 +27,13 @@ namespace SpeechService.Common.Service.Resources
         }
 
         /// <summary>
-        /// Overrides the current thread's CurrentUICulture for lookups through this class.
-        /// </summary>
-        public static global::System.Globalization.CultureInfo Culture
-        {
-            get
-            {
-                return resourceCulture;
-            }
-            set
-            {
-                resourceCulture = value;
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to SpeechLive service: the document for {DictationAudioFileName} could not be attached.
-        /// </summary>
-        public static string AttachFailedEmailSubject
-        {
-            get
-            {
-                return ResourceManager.GetString("AttachFailedEmailSubject", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to The transcription result of the dictation {DictationAudioFileName} was received from the SpeechLive account {LiveAccountName} (ID {LiveAccountID}), but it could not be attached to the dictation in three attempts.  Reason: {ErrorReason}  If the received document is attached to this e-mail, please attach it to the dictation by hand..
-        /// </summary>
-        public static string AttachFailedEmailBody
-        {
-            get
-            {
-                return ResourceManager.GetString("AttachFailedEmailBody", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to The dictation no longer exists in its local folder..
-        /// </summary>
-        public static string AttachFailedReasonLocalDictationDoesNotExist
-        {
-            get
-            {
-                return ResourceManager.GetString("AttachFailedReasonLocalDictationDoesNotExist", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to The dictation could not be copied..
-        /// </summary>
-        public static string AttachFailedReasonCannotCopyDictation
-        {
-            get
-            {
-                return ResourceManager.GetString("AttachFailedReasonCannotCopyDictation", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to SpeechLive service: the document for {DictationAudioFileName} could not be downloaded.
-        /// </summary>
-        public static string DownloadFailedEmailSubject
-        {
-            get
-            {
-                return ResourceManager.GetString("DownloadFailedEmailSubject", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to The transcription result of the dictation {DictationAudioFileName} could not be downloaded from the SpeechLive account {LiveAccountName} (ID {LiveAccountID}) in three attempts.  Error code: {DownloadErrorCode} Error: {DownloadErrorText}.
-        /// </summary>
-        public static string DownloadFailedEmailBody
-        {
-            get
-            {
-                return ResourceManager.GetString("DownloadFailedEmailBody", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to SpeechLive service: the dictation {DictationAudioFileName} could not be uploaded.
-        /// </summary>
-        public static string UploadFailedEmailSubject
-        {
-            get
-            {
-                return ResourceManager.GetString("UploadFailedEmailSubject", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        /// Looks up a localized string similar to The dictation {DictationAudioFileName} could not be uploaded to SpeechLive in three attempts.  Error code: {UploadErrorCode} Error: {UploadErrorText}.
-        /// </summary>
-        public static string UploadFailedEmailBody
-        {
-            get
-            {
-                return ResourceManager.GetString("UploadFailedEmailBody", resourceCulture);
-            }
-        }
-
-        /// <summary>
         /// Looks up a localized string similar to The SpeechLive account refused the request (wrong credentials, missing folder, suspended or cancelled subscription, or the dictation was changed or deleted on the server)..
         /// </summary>
         public static string EmailError_SpeechLive_Account
         {
             get
             {
-                return ResourceManager.GetString("EmailError_SpeechLive_Account", resourceCulture);
+                return ResourceManager.GetString("EmailError_SpeechLive_Account");
             }
         }
 
@@ -149,7 +44,7 @@ namespace SpeechService.Common.Service.Resources
         {
             get
             {
-                return ResourceManager.GetString("EmailError_SpeechLive_Other", resourceCulture);
+                return ResourceManager.GetString("EmailError_SpeechLive_Other");
             }
         }
 
@@ -160,7 +55,7 @@ namespace SpeechService.Common.Service.Resources
         {
             get
             {
-                return ResourceManager.GetString("EmailError_SpeechLiveService_Process", resourceCulture);
+                return ResourceManager.GetString("EmailError_SpeechLiveService_Process");
             }
         }
 
@@ -171,7 +66,7 @@ namespace SpeechService.Common.Service.Resources
         {
             get
             {
-                return ResourceManager.GetString("EmailError_SpeechLiveService_Other", resourceCulture);
+                return ResourceManager.GetString("EmailError_SpeechLiveService_Other");
             }
         }
     }

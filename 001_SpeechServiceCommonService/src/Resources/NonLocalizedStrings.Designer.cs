@@ -7,8 +7,6 @@ namespace SpeechService.Common.Service.Resources
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
-        private static global::System.Globalization.CultureInfo resourceCulture;
-
         internal NonLocalizedStrings()
         {
         }
@@ -29,28 +27,13 @@ namespace SpeechService.Common.Service.Resources
         }
 
         /// <summary>
-        /// Overrides the current thread's CurrentUICulture for lookups through this class.
-        /// </summary>
-        public static global::System.Globalization.CultureInfo Culture
-        {
-            get
-            {
-                return resourceCulture;
-            }
-            set
-            {
-                resourceCulture = value;
-            }
-        }
-
-        /// <summary>
         /// Looks up a localized string similar to The dictation was deleted from SpeechLive, so it was taken out of the queue..
         /// </summary>
         public static string ErrorAutoDequeueDictationWasDeletedFromSpeechLive
         {
             get
             {
-                return ResourceManager.GetString("ErrorAutoDequeueDictationWasDeletedFromSpeechLive", resourceCulture);
+                return ResourceManager.GetString("ErrorAutoDequeueDictationWasDeletedFromSpeechLive");
             }
         }
 
@@ -61,7 +44,7 @@ namespace SpeechService.Common.Service.Resources
         {
             get
             {
-                return ResourceManager.GetString("ErrorAutoDequeueTooLongInDownloadQueue", resourceCulture);
+                return ResourceManager.GetString("ErrorAutoDequeueTooLongInDownloadQueue");
             }
         }
 
@@ -72,7 +55,7 @@ namespace SpeechService.Common.Service.Resources
         {
             get
             {
-                return ResourceManager.GetString("ErrorCorruptedHashMessage", resourceCulture);
+                return ResourceManager.GetString("ErrorCorruptedHashMessage");
             }
         }
 
@@ -83,7 +66,7 @@ namespace SpeechService.Common.Service.Resources
         {
             get
             {
-                return ResourceManager.GetString("ErrorQueueProcessingDictationIsEncrypted", resourceCulture);
+                return ResourceManager.GetString("ErrorQueueProcessingDictationIsEncrypted");
             }
         }
     }

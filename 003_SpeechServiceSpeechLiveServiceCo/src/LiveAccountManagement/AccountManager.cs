@@ -112,7 +112,7 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
                     {
                         // The outdated item is kept, not removed, so GetAccount still finds it;
                         // FindSuitableAccountForDictation skips it because its state is not
-                        // Active.
+                        // LastRefreshOK.
                         existingCacheItem.State = Common.Service.Common.LiveAccountCacheItemState.LastRefreshFailed;
                     }
 
@@ -183,8 +183,8 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
         {
             Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), "FindSuitableAccount");
             LiveAccountCacheItem suitableAccount = null;
-            // Both queued states pick the first Active account; dictionary order decides which one
-            // when several are Active.
+            // Both queued states pick the first LastRefreshOK account; dictionary order decides which one
+            // when several are LastRefreshOK.
             switch (dictInfo.State)
             {
                 case enDictationState.QUEUED_FOR_TRANSCRIPTION:

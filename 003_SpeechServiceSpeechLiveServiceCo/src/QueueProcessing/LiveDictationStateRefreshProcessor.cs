@@ -193,8 +193,8 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                         return;
                     }
                     
-                    // This is the only path that moves the dictation on to PullDownloadInProgress
-                    // for download. Any other remote state leaves the row in PullDownloadQueue, to
+                    // This is the only path that moves the dictation on to ReadyForReceiving
+                    // for download. Any other remote state leaves the row in Uploaded, to
                     // be checked again on a later run.
                     if ((enDictationState)dictMetadata.State == enDictationState.DictationFinished && dictMetadata.HasAttachment)
                     {

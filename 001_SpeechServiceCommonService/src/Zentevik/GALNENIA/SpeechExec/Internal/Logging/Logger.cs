@@ -24,11 +24,6 @@ namespace Zentevik.GALNENIA.SpeechExec.Internal.Logging
             _moduleName = moduleName;
         }
 
-        /// <summary>
-        /// The log file every logger of this process writes to.
-        /// </summary>
-        public static string LogFilePath => _filePath;
-
         public static ILog GetLogger(string moduleName)
         {
             return new Logger(moduleName);
