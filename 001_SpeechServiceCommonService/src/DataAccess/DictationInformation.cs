@@ -203,7 +203,7 @@ namespace SpeechService.Common.Service.DataAccess
             XPathNodeIterator itr = _xmlContent.CreateNavigator().Select(string.Format("/NewDataSet/DictationProperties[PropertyIdentifier='{0}']/PropertyValue", propertyName));
             if (itr.MoveNext())
             {
-                itr.Current.SetValue(propertyValue);
+                itr.Current.SetValue(propertyValue ?? "");
                 // The cache is updated only if the key was already present, so an entry with a
                 // duplicate identifier after the first still leaves the cache in sync with the
                 // first match only.

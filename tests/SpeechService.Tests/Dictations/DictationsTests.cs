@@ -133,6 +133,11 @@ namespace SpeechService.Tests.Dictations
             Assert.Equal("", xml.SELiveLanguageCode6Char);
             Assert.Equal("", xml.GetStringPropertyValue("EnterpriseGroupName"));
             Assert.NotNull(Row(second));
+
+            // queued again as the README's request sends it, with no language
+            Assert.Equal(HttpStatusCode.OK, Delete(second).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Post(second, ts, TS, language: null).StatusCode);
+            Assert.Equal(TS, (int)new DictationInformation(ts + ".xml").State);
         }
 
         [Fact]
