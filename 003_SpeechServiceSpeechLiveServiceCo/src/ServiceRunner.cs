@@ -11,6 +11,8 @@ using SpeechService.Common.Service.Model;
 using Enterprise.ServiceCommon.Helper;
 using SpeechService.Common.Service.Model.Data;
 using System.Diagnostics;
+using System.Security.Principal;
+using SpeechService.Common.Service.DataAccess.Repositories;
 
 namespace SpeechService.SpeechLiveServiceConnector
 {
@@ -32,8 +34,7 @@ namespace SpeechService.SpeechLiveServiceConnector
         {
             Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ServiceRunner), nameof(ServiceStartup));
 
-            // Only opens and disposes a database context; a failure is logged and startup
-            // continues.
+            // Stores the account the service runs as; a failure is logged and startup continues.
             UpdateServiceUserName();
 
             // The account cache updater starts before the queue processors, but nothing waits for
@@ -51,7 +52,9 @@ namespace SpeechService.SpeechLiveServiceConnector
             {
                 using (Entities context = new ModelHelper().GetDBContext(DbContextCallOrigin.Service))
                 {
-                    // do nothing, just open a connection
+                    SettingRepository settingRepository = new SettingRepository(context);
+                    settingRepository.SetSettingValue("SpeechLiveServiceConnector.UserName", WindowsIdentity.GetCurrent().Name);
+                    settingRepository.SaveChanges();
                 }
             }
             catch

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Security.Principal;
 using System.Threading;
 using SpeechService.Common.Service.Common;
 using SpeechService.Common.Service.DataAccess;
 using SpeechService.Common.Service.Model;
 using SpeechService.Common.Service.Model.Data;
 using SpeechService.Common.Settings;
+using SpeechService.Tests.Configuration;
 using Xunit;
 using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 
@@ -57,6 +59,7 @@ namespace SpeechService.Tests.Service
                     Stack.WaitUntil(() => ServiceProcess.Row(queued).UploadLastAttemptUtc != null, 30, "the upload worker to take its job");
                     Stack.WaitUntil(() => ServiceProcess.Row(ready).ReceiveLastAttemptUtc != null, 30, "the download worker to take its job");
                     Stack.WaitUntil(() => ServiceProcess.Row(goneAtSpeechLive) == null, 30, "the state refresh to dequeue the dictation");
+                    Assert.Equal(WindowsIdentity.GetCurrent().Name, ConfigSupport.GetConfig().ServiceInformation.LastConnectedBackgroundServiceAccount);
 
                     Assert.Equal(0, service.Stop());
                     Assert.Contains(" stopped", service.Output);
