@@ -1,5 +1,6 @@
 namespace SpeechService.Impl
 {
+    using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
     using System.Web.Hosting;
@@ -31,11 +32,11 @@ namespace SpeechService.Impl
                                 using (ServerManager serverManager = new ServerManager())
                                 {
                                     var siteName = HostingEnvironment.ApplicationHost.GetSiteName();
-                                    foreach (var binding in serverManager.Sites[siteName].Bindings)
+                                    foreach (var binding in serverManager.Sites[siteName].Bindings.Where(b => b.Protocol == "http" || b.Protocol == "https"))
                                     {
-                                        // Every binding is pinged on localhost with its own
-                                        // protocol and port, so an HTTPS binding is checked over
-                                        // HTTPS; the body is written empty.
+                                        // Every HTTP and HTTPS binding is pinged on localhost with
+                                        // its own protocol and port, so an HTTPS binding is checked
+                                        // over HTTPS; the body is written empty.
                                         WebApiHelper.Post($"{binding.Protocol}://localhost:{binding.EndPoint.Port}{HostingEnvironment.ApplicationVirtualPath}/health", 30, true, request =>
                                             {
                                                 using (var stream = request.GetRequestStream())
@@ -51,9 +52,8 @@ namespace SpeechService.Impl
                                 // Ignore exceptions since already logged in WebApiHelper
                             }
 
-                            // The catch swallows every failure, including a missing site name or
-                            // null endpoint, so the loop keeps going and waits a minute either
-                            // way.
+                            // The catch swallows every failure, including a missing site name, so
+                            // the loop keeps going and waits a minute either way.
                             Thread.Sleep(60 * 1000);
                         }
                         

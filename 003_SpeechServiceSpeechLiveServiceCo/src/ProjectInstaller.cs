@@ -25,7 +25,7 @@ namespace SpeechService.SpeechLiveServiceConnector
 
         /// <summary>
         /// Account stays at its default, so null credentials make installation prompt for a user;
-        /// DelayedAutoStart defers start until after boot.
+        /// the service starts automatically, delayed until after boot.
         /// </summary>
         private void InitializeComponent()
         {
@@ -35,6 +35,7 @@ namespace SpeechService.SpeechLiveServiceConnector
             serviceProcessInstaller.Password = null;
             serviceProcessInstaller.Username = null;
             // serviceInstaller
+            serviceInstaller.StartType = ServiceStartMode.Automatic;
             serviceInstaller.DelayedAutoStart = true;
             serviceInstaller.Description = "SpeechExec Enterprise SpeechLive Service";
             serviceInstaller.DisplayName = "SpeechExec Enterprise SpeechLive Service";

@@ -12,10 +12,10 @@ namespace SpeechService.Common.Service.DataAccess
     {
         #region Singleton
 
-        static DbConfigFileManager _DbConfigFileManager;
+        static DbConfigFileManager _DbConfigFileManager = new DbConfigFileManager();
         /// <summary>
-        /// Lazy creation without locking means two threads may each build an instance, and each
-        /// then has its own file lock.
+        /// The one instance is made when the type is first used, so all threads share it and its
+        /// file lock.
         /// </summary>
         public static DbConfigFileManager I
         {

@@ -259,8 +259,12 @@ namespace SpeechService.Common.Service.DataAccess
         {
             get
             {
-                // int.MaxValue is the sentinel for an absent value, so a stored int.MaxValue also
-                // reads back as null.
+                // An empty value, which is what setting null stores, reads back as null; int.MaxValue
+                // is the sentinel for an absent value, so a stored int.MaxValue also reads back as null.
+                if (GetStringPropertyValue("NumberOfSpeakers", true, null) == "")
+                {
+                    return null;
+                }
                 int value = GetIntPropertyValue("NumberOfSpeakers", true, int.MaxValue);
                 if (value == int.MaxValue)
                 {
@@ -270,8 +274,7 @@ namespace SpeechService.Common.Service.DataAccess
             }
             set
             {
-                // Setting null stores an empty string, which then fails int.Parse on the next
-                // read.
+                // Setting null stores an empty string.
                 SetPropertyValue("NumberOfSpeakers", value.ToString());
             }
         }

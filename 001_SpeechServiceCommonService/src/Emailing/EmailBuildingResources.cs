@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using Zentevik.GALNENIA.SpeechExec.Core;
 
@@ -14,11 +15,12 @@ namespace SpeechService.Common.Service.Emailing
 
         public EmailBuildingResources() { }
         /// <summary>
-        /// Only the resource IDs and the attachment are stored; the sender and placeholder
-        /// arguments are ignored, so callers must set those properties afterwards.
+        /// The placeholder values are taken as plain text, not as resource IDs.
         /// </summary>
         public EmailBuildingResources(string senderAddress, string emailSubjectResourceID, string emailBodyResourceID, Dictionary<string, string> placeholderNameToReplaceValueMapping = null, EmailAttachment emailAttachment = null)
         {
+            SenderAddress = senderAddress;
+            PlaceholderNameToReplaceValueMapping = placeholderNameToReplaceValueMapping?.ToDictionary(p => p.Key, p => new EmailPlaceholderItem(p.Value, false));
             SubjectResourceID = emailSubjectResourceID;
             BodyResourceID = emailBodyResourceID;
             Attachment = emailAttachment;

@@ -36,13 +36,13 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                 SubscriptionListContext subscriptionList = brokerController.SELiveBrokerClient.GetAssociatedSubscriptionList(userEmail, Encryption.I.DecryptString(password), 1, BROKER_SERVICE_VERSION);
 
                 SubscriptionContext subscriptionOfAccount = null;
-                // SingleOrDefault throws when more than one subscription has the ID, so any
-                // exception here is reported as a duplicate with code 2020.
+                // SingleOrDefault throws InvalidOperationException when more than one subscription
+                // has the ID, which is reported as a duplicate with code 2020.
                 try
                 {
                     subscriptionOfAccount = subscriptionList.AssociatedSubscriptions.SingleOrDefault(acc => acc.SubscriptionId == accountID);
                 }
-                catch
+                catch (InvalidOperationException)
                 {
                     throw new QueryAccountInformationException($"There are more than one SpeechLive accounts with ID {accountID}", 2020);
                 }

@@ -42,6 +42,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Controllers
                 var tempDirPath = Path.Combine(targetDir, System.Guid.NewGuid().ToString());
                 DirectoryHelper.createDirectory(tempDirPath);
                 var tempFilePath = Path.Combine(tempDirPath, filename);
+                bool copied = false;
                 try
                 {
                     // If moving the existing file aside fails, nothing has changed yet, so the
@@ -58,6 +59,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Controllers
                     try
                     {
                         _dictFileMananager.Copy(sourceFilePath, targetDir);
+                        copied = true;
                     }
                     catch
                     {
@@ -80,9 +82,11 @@ namespace SpeechService.SpeechLiveServiceConnector.Controllers
                 {
                     try
                     {
-                        // Any failure in the copy or delete moves the saved file back, so the
-                        // target holds its previous contents; the original error is then rethrown.
-                        _dictFileMananager.Move(tempFilePath, targetFilePath);
+                        // A failed copy moves the saved file back, so the target holds its previous
+                        // contents; after a good copy the target keeps it. The original error is
+                        // then rethrown.
+                        if (!copied)
+                            _dictFileMananager.Move(tempFilePath, targetFilePath);
                     }
                     catch
                     {

@@ -164,8 +164,9 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
                 long start = 0;
                 string transferTokenName = string.Empty;
 
-                // Append mode adds to any leftover .tmp file instead of truncating it.
-                using (var fileStream = ioOperation.OpenFile(tempLocalFilePath, FileMode.Append, FileAccess.Write, FileShare.None))
+                // Create mode truncates a .tmp file left over from an interrupted run, as the
+                // download starts again at offset zero.
+                using (var fileStream = ioOperation.OpenFile(tempLocalFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     var decrypter = new FileTransferControllerDecryption(sessionInfo);
 

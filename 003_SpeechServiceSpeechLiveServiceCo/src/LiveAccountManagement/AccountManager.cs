@@ -63,14 +63,17 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
 
             LiveAccountCacheItem accountCacheItem = null;
 
-            // do not propagate any exception now, to not prevent load the rest of active live accounts from DB
+            // do not propagate any exception now, to not prevent load the rest of active live accounts from DB;
+            // an incomplete item counts as a failed refresh
             try
             {
                 accountCacheItem = AccountInformationCollector.Collect(settings, account.LiveAccountID, login,
                     password);
+                ValidateLiveAccountCacheItem(accountCacheItem);
             }
             catch (Exception ex)
             {
+                accountCacheItem = null;
                 Zentevik.GALNENIA.SpeechExec.Trace.LogError(ex);
             }
 
@@ -81,8 +84,8 @@ namespace SpeechService.SpeechLiveServiceConnector.LiveAccountManagement
         {
             Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(AccountManager), "AddOrUpdateAccount", "accountID: {0}", accountID);
 
-            // Validation throws for incomplete items, so an invalid result aborts
-            // UpdateAllAccounts for the remaining accounts.
+            // Validation throws for incomplete items; QueryFromSpeechLiveAndAddOrUpdateAccount
+            // validates first and hands such an item on as null.
             if (newCacheItem != null)
             {
                 // may throw exception if account is not valid (invalid credentials by example)

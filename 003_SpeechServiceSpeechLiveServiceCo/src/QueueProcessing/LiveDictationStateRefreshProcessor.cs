@@ -115,15 +115,16 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                     try
                     {
                         // The dictation's metadata file is expected at LocalFullFileSpec plus
-                        // ".xml". Any failure here is logged and rethrown.
+                        // ".xml". Any failure here is logged and the job is left for a later run,
+                        // so the other jobs still go on.
                         dictMetadataFileParser = new DictationInformation(metadataFileSpec);
                     }
                     catch (Exception e)
                     {
                         Trace.LogError(
                             string.Format("Couldn't create DictationInformation object for dictation {0} in LiveDictationStateRefreshProcessor.",
-                                job?.LocalFullFileSpec), null);
-                        throw e;
+                                job?.LocalFullFileSpec), e);
+                        return;
                     }
 
                     // autodequeue exceptional cases
@@ -164,7 +165,8 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                     // update the transcription job id
                     if (!StringHelper.compare(dictMetadata.TransJobID, job.LiveTSJobID, true))
                     {
-                        // some accounts may not be synched yet when LiveTSJobID is null, so make sure local metadata file is updated
+                        // some accounts may not be synched yet when LiveTSJobID is null, so make sure local metadata file is updated;
+                        // a file that cannot be saved (read-only, say) leaves the job for a later run, so the other jobs still go on
                         try
                         {
                             dictMetadataFileParser.TranscriptionJobId = dictMetadata.TransJobID;
@@ -174,8 +176,8 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                         {
                             Trace.LogError(
                                 string.Format("An error occured when setting TranscriptionJobId for dictation {0} in LiveDictationStateRefreshProcessor.",
-                                    job?.LocalFullFileSpec), null);
-                            throw e;
+                                    job?.LocalFullFileSpec), e);
+                            return;
                         }
 
                         DictationDBHelper.UpdateDictationInDB(dictation, dict => dict.LiveTSJobID = dictMetadata.TransJobID);

@@ -49,9 +49,18 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                 if (AccountManager.I.IsCacheAvailable)
                 {
                     // The context is handed to the job task, which disposes it; it is disposed
-                    // here only when no job was found.
+                    // here when no job was found or no job task runs.
                     Entities context = new ModelHelper().GetDBContext();
-                    IWorkerObject workerObject = GetFirstNotYetStartedOrTimedOutJob(context);
+                    IWorkerObject workerObject;
+                    try
+                    {
+                        workerObject = GetFirstNotYetStartedOrTimedOutJob(context);
+                    }
+                    catch
+                    {
+                        context.Dispose();
+                        throw;
+                    }
                     if (workerObject != null)
                     {
                         Trace.LogDebug("ProcessableJob found");
@@ -81,6 +90,7 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                         {
                             Trace.LogError(exception);
                             Interlocked.Decrement(ref _actNumberOfThread);
+                            context.Dispose();
                         }
                     }
                     else

@@ -46,6 +46,7 @@ namespace SpeechService.Tests.Configuration
             {
                 Assert.Equal(HttpStatusCode.OK, Stack.Send(HttpMethod.Put, "config/db", withPassword).StatusCode);
                 Assert.Equal("db-pw", Stored().Password);
+                Assert.Equal(ConfigSupport.Placeholder, ConfigSupport.GetConfig().DatabaseConnectionSettings.Password);
 
                 withPassword.Password = ConfigSupport.Placeholder;
                 Assert.Equal(HttpStatusCode.OK, Stack.Send(HttpMethod.Put, "config/db", withPassword).StatusCode);

@@ -53,6 +53,8 @@ namespace SpeechService.Tests.Dictations
             var dictation = new DictationInformation(file);
             Assert.Equal(enDictationState.QUEUED_FOR_TRANSCRIPTION, dictation.State);
             Assert.Equal(3, dictation.NumberOfSpeakers);
+            dictation.NumberOfSpeakers = null;
+            Assert.Null(dictation.NumberOfSpeakers);
             Assert.Equal("", dictation.Author);
             Assert.False(dictation.Encrypted);
             Assert.Throws<DictationXmlMissingPropertyException>(() => dictation.DictationType);

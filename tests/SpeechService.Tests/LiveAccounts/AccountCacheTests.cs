@@ -9,6 +9,7 @@ using SpeechService.Common.Service.Exceptions.AccountExceptions;
 using SpeechService.Common.Service.Model.Data;
 using SpeechService.SpeechLiveServiceConnector.LiveAccountManagement;
 using Xunit;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 
 namespace SpeechService.Tests.LiveAccounts
 {
@@ -48,13 +49,16 @@ namespace SpeechService.Tests.LiveAccounts
         {
             using (Entities context = db.Open())
             {
-                // stored with a password the stand-in refuses: never cached
+                // stored with a password the stand-in refuses, or answered without session info: never cached
                 context.LIVEACCOUNTs.Add(new LIVEACCOUNT { LiveAccountID = 1002, LiveAccountUserEmailEnc = context.LIVEACCOUNTs.Single().LiveAccountUserEmailEnc, LiveAccountUserPwdEnc = "", CreatedOnDateTimeUtc = DateTime.UtcNow });
+                context.LIVEACCOUNTs.Add(new LIVEACCOUNT { LiveAccountID = 1003, LiveAccountUserEmailEnc = Encryption.I.EncryptString("lab@acme.example"), LiveAccountUserPwdEnc = OwnDatabase.Password, CreatedOnDateTimeUtc = DateTime.UtcNow });
                 context.SaveChanges();
             }
             cache.UpdateAllAccounts();
+            Assert.True(cache.IsCacheAvailable);
             LiveAccountCacheItem good = cache.GetAccount(1001);
             Assert.Throws<AccountCacheItemNotFoundException>(() => cache.GetAccount(1002));
+            Assert.Throws<AccountCacheItemNotFoundException>(() => cache.GetAccount(1003));
 
             db.Set("SpeechLive.BrokerUrl", "http://127.0.0.1:8739/broker");
             cache.UpdateAllAccounts();

@@ -11,6 +11,7 @@ using SpeechService.Common.Service.DataAccess.Repositories;
 using SpeechService.Common.Service.Model.Data;
 using SpeechService.Common.Service.Resources;
 using SpeechService.Common.Settings;
+using SpeechService.SpeechLiveServiceConnector.Helpers;
 using Xunit;
 using Zentevik.GALNENIA.SpeechExec.Common.Enums;
 using Zentevik.GALNENIA.SpeechExec.Common.Utility;
@@ -124,7 +125,11 @@ namespace SpeechService.Tests.Service
             Assert.Equal(File.ReadAllBytes(audio), File.ReadAllBytes(Path.Combine(uploaded, "walk.dss")));
             Assert.Equal(enDictationState.QUEUED_FOR_TRANSCRIPTION, new DictationInformation(Path.Combine(uploaded, "walk.dss.xml")).State);
 
-            // Finished at the stand-in by a dropped document; S4 refreshes it, S5 downloads it.
+            // Finished at the stand-in by a dropped document; S4 refreshes it, S5 downloads it, over the
+            // download file an interrupted run left behind.
+            string working = Path.Combine(new DictationFileNameHelper().GetSpeechServiceTempRootPath(), id.ToString());
+            Directory.CreateDirectory(working);
+            File.WriteAllText(Path.Combine(working, id + ".txt.tmp"), "stale bytes ");
             File.WriteAllText(Path.Combine(Stack.Work, "results", id + ".txt"), "transcript of walk");
             Stack.WaitUntil(() => ServiceProcess.Row(id) == null, 40, "the refresh and download");
 
@@ -208,15 +213,18 @@ namespace SpeechService.Tests.Service
         }
 
         /// <summary>
-        /// S4: uploaded dictations SpeechLive no longer knows, or queued too long, are dequeued as errors.
+        /// S4: uploaded dictations SpeechLive no longer knows, or queued too long, are dequeued as errors,
+        /// though one before them has lost its local dictation.
         /// </summary>
         [Fact]
         public void StateRefreshDequeuesDictationsDeletedAtSpeechLiveOrQueuedTooLong()
         {
             string deletedAudio = NewDictation("deleted"), oldAudio = NewDictation("too-long");
-            Guid deleted = Guid.NewGuid(), old = Guid.NewGuid();
+            Guid deleted = Guid.NewGuid(), old = Guid.NewGuid(), lost = new Guid("00000000" + Guid.NewGuid().ToString("N").Substring(8));
             using (Entities context = ServiceProcess.Db())
             {
+                context.DICTATIONs.Add(Uploaded(lost, Path.Combine(service.Folder, "lost.dss"), DateTime.UtcNow, null));
+                context.SaveChanges();
                 context.DICTATIONs.Add(Uploaded(deleted, deletedAudio, DateTime.UtcNow, null));
                 context.DICTATIONs.Add(Uploaded(old, oldAudio, DateTime.UtcNow.AddDays(-31), DateTime.UtcNow.AddMinutes(-6)));
                 context.SaveChanges();
@@ -229,6 +237,7 @@ namespace SpeechService.Tests.Service
             var oldInfo = new DictationInformation(oldAudio + ".xml");
             Assert.Equal(enDictationState.Error, oldInfo.State);
             Assert.Equal((int)SpeechLiveServiceRejectReasonCode.SESrvErrorAutoDequeueTooLongInDownloadQueue, oldInfo.SELiveLastDictationErrorCode);
+            Assert.Equal((int)SpeechServiceQueueState.Uploaded, ServiceProcess.Row(lost).LocalQueueState);
         }
 
         static DICTATION Uploaded(Guid id, string audio, DateTime uploadedUtc, DateTime? lastReceiveUtc)

@@ -20,6 +20,12 @@ namespace SpeechService.Impl.RestControllers.Settings
     [CheckStartup]
     public class AdministratorEmailsControllerImpl : ESSControllerImplBase<AdminEmailRecipient>
     {
+        /// <summary>
+        /// Requests read, change and write back the whole list one at a time, so no request's
+        /// change is lost to another's.
+        /// </summary>
+        private static readonly object _AdminEmailListLock = new object();
+
         public AdministratorEmailsControllerImpl() : base()
         {
             _AllowedHTTPMethods.Add(HttpMethod.Post);
@@ -38,6 +44,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                 adminEmailRecipient.PreferredEmailCommunicationLanguage = "en";
             }
 
+            lock (_AdminEmailListLock)
             using (Entities entities = new ModelHelper().GetDBContext(DbContextCallOrigin.ExternalRestCall))
             {
                 SettingRepository settingRepository = new SettingRepository(entities);
@@ -66,8 +73,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                     currentEmailRecipients.Add(adminEmailRecipient);
                 }
 
-                // The whole list is rewritten as one JSON value, so two overlapping requests can
-                // each write back a list that lacks the other's change.
+                // The whole list is rewritten as one JSON value, under the lock taken above.
                 settingRepository.SetSettingValue("Emailing.AdminEmailList", JsonConvert.SerializeObject(currentEmailRecipients));
                 settingRepository.SaveChanges();
                 return CreateSuccessResponse(httpStatusCode, adminEmailRecipient);
@@ -78,6 +84,7 @@ namespace SpeechService.Impl.RestControllers.Settings
         {
             Trace.LogEnter("AdministratorEmailsControllerImpl", "AfterDelete");
 
+            lock (_AdminEmailListLock)
             using (Entities entities = new ModelHelper().GetDBContext(DbContextCallOrigin.ExternalRestCall))
             {
                 SettingRepository settingRepository = new SettingRepository(entities);

@@ -76,11 +76,15 @@ namespace SpeechService.Impl.RestControllers.Settings
             {
                 Trace.Log("Getting ESSSettings from Database...");
 
-                // The connection string is decrypted from the config file and returned in plain
-                // form, including any password it contains.
+                // The connection string is decrypted from the config file; a stored password is
+                // sent only as the fixed placeholder, and an empty password stays empty.
                 essSettings.DatabaseConnectionSettings = DatabaseConnectionSettings.CreateFromConnectionString(
                                     Encryption.I.DecryptString(DbConfigFileManager.I.ReadEncryptedConnectionString()),
                                     ConnectionStringPasswordType.NotEncrypted);
+                if (!string.IsNullOrEmpty(essSettings.DatabaseConnectionSettings.Password))
+                {
+                    essSettings.DatabaseConnectionSettings.Password = "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n";
+                }
 
                 using (Common.Service.Model.Data.Entities entities = new ModelHelper().GetDBContext(DbContextCallOrigin.ExternalRestCall))
                 {

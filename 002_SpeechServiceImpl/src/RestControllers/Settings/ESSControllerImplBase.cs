@@ -70,8 +70,8 @@ namespace SpeechService.Impl.RestControllers.Settings
             // must deserialize the payload itself.
             Trace.LogEnter("ESSControllerImplBase", "BasePost");
 
-            // Test request? (9023532)
-            if (transferJson.TestOnly)
+            // Test request? (9023532) A request without a body is none; the usual path answers it.
+            if (transferJson != null && transferJson.TestOnly)
             {
                 // Yes - handle immediately
                 return DoAction(HttpMethod.Post, delegate (SpeechServiceConfigurationRequest request)
