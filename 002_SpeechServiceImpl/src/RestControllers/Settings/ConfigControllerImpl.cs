@@ -83,7 +83,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                                     ConnectionStringPasswordType.NotEncrypted);
                 if (!string.IsNullOrEmpty(essSettings.DatabaseConnectionSettings.Password))
                 {
-                    essSettings.DatabaseConnectionSettings.Password = "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n";
+                    essSettings.DatabaseConnectionSettings.Password = AccountSettings.PasswordPlaceholder;
                 }
 
                 using (Common.Service.Model.Data.Entities entities = new ModelHelper().GetDBContext(DbContextCallOrigin.ExternalRestCall))
