@@ -6,7 +6,7 @@
 set -e
 [ $# -eq 1 ] || { echo "usage: $0 <database file>" >&2; exit 2; }
 [ ! -e "$1" ] || { echo "$1 exists already" >&2; exit 1; }
-script="$(dirname "$0")/../../001_SpeechServiceCommonService/src/Properties/SpeechService_initial.sql"
+script="$(dirname "$0")/../../SpeechService.Common.Service/Properties/SpeechService_initial.sql"
 {
     echo "BEGIN;"
     grep -v -x -E '[[:space:]]*GO[[:space:]]*' "$script" | tr -d '\r'

@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts the web application as IIS would host it: fastcgi-mono-server4 (127.0.0.1:9471) serving
-# 004_SpeechServiceWeb behind nginx (http://127.0.0.1:8471/, stubs/nginx/nginx.conf).
+# SpeechService.Web behind nginx (http://127.0.0.1:8471/, stubs/nginx/nginx.conf).
 # Logs and pid files go to run/web/. Ctrl-C (or SIGTERM) stops both.
 set -e
 REPO="$(cd "$(dirname "$0")/../.." && pwd)"
@@ -8,7 +8,7 @@ RUN_DIR="$REPO/run/web"
 mkdir -p "$RUN_DIR"
 export MONO_IOMAP=all
 
-fastcgi-mono-server4 /applications=/:"$REPO/004_SpeechServiceWeb" /socket=tcp:127.0.0.1:9471 \
+fastcgi-mono-server4 /applications=/:"$REPO/SpeechService.Web" /socket=tcp:127.0.0.1:9471 \
     /logfile="$RUN_DIR/fastcgi.log" /loglevels=Standard > "$RUN_DIR/fastcgi.out" 2>&1 &
 FASTCGI_PID=$!
 nginx -p "$REPO/" -c stubs/nginx/nginx.conf -e run/web/nginx-error.log &

@@ -24,7 +24,7 @@ namespace SpeechService.Tests.Service
 
         public ServiceProcess()
         {
-            string folder = Path.Combine(Stack.Repo, "003_SpeechServiceSpeechLiveServiceCo/bin/Debug/net48");
+            string folder = Path.Combine(Stack.Repo, "SpeechService.SpeechLiveServiceConnector/bin/Debug/net48");
             var start = new ProcessStartInfo("mono", "SpeechService.SpeechLiveServiceConnector.exe console")
             {
                 WorkingDirectory = folder, UseShellExecute = false,

@@ -20,7 +20,7 @@ namespace SpeechService.Common.Service.Resources
             {
                 if (object.ReferenceEquals(resourceMan, null))
                 {
-                    resourceMan = new global::System.Resources.ResourceManager("SpeechService.Common.Service.src.Resources.NonLocalizedStrings", typeof(NonLocalizedStrings).Assembly);
+                    resourceMan = new global::System.Resources.ResourceManager("SpeechService.Common.Service.Resources.NonLocalizedStrings", typeof(NonLocalizedStrings).Assembly);
                 }
                 return resourceMan;
             }
