@@ -1,5 +1,6 @@
 using Zentevik.GALNENIA.SpeechExec;
 using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using SpeechService.Common.Enums;
 using SpeechService.Common.Service.Common;
 using SpeechService.Common.Service.Controllers;
 using SpeechService.Common.Service.DataAccess;
@@ -44,19 +45,19 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                 }
                 catch (InvalidOperationException)
                 {
-                    throw new QueryAccountInformationException($"There are more than one SpeechLive accounts with ID {accountID}", 2020);
+                    throw new QueryAccountInformationException($"There are more than one SpeechLive accounts with ID {accountID}", (int)SpeechServiceCommonConfigurationErrorCodes.ErrorSpeechLiveMultipleAccountsReturned);
                 }
                 // No matching subscription yields null, reported with code 2010.
                 if (subscriptionOfAccount == null)
                 {
-                    throw new QueryAccountInformationException($"The SpeechLive account with ID {accountID} not found", 2010);
+                    throw new QueryAccountInformationException($"The SpeechLive account with ID {accountID} not found", (int)SpeechServiceCommonConfigurationErrorCodes.ErrorSpeechLiveNoAccountReturned);
                 }
 
                 // Only subscriptions whose name ends in ".e" pass; others are rejected with code
                 // 2030 before any regional call is made.
                 if (!IsEnterpriseSpeechLiveAccount(subscriptionOfAccount))
                 {
-                    throw new QueryAccountInformationException($"The SpeechLive account with ID {accountID} is not an Enterprise specific account", 2030);
+                    throw new QueryAccountInformationException($"The SpeechLive account with ID {accountID} is not an Enterprise specific account", (int)SpeechServiceCommonConfigurationErrorCodes.ErrorSpeechLiveNonEnterpriseAccountReturned);
                 }
 
                 // The following calls to the regional service endpoint require Author permission
@@ -71,7 +72,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                 WebDriveFolder finishedFolder = regionalServiceController.SELiveServiceClient.GetUserSettings(userEmail, UserRole.Author).FolderConfiguration.Folders.SingleOrDefault(f => f.FolderType == 2);
                 if (finishedFolder == null)
                 {
-                    throw new QueryAccountInformationException($"The SpeechLive user {userEmail} in account {subscriptionOfAccount.SubscriptionName} does not have any finished folder", 101);
+                    throw new QueryAccountInformationException($"The SpeechLive user {userEmail} in account {subscriptionOfAccount.SubscriptionName} does not have any finished folder", (int)SpeechServiceCommonConfigurationErrorCodes.GenericSpeechServiceCommonError);
                 }
 
                 // Get account speech service settings
@@ -103,7 +104,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
                 {
                     // Connection and timeout failures become code 2000; the
                     // QueryAccountInformationException codes thrown above pass through unchanged.
-                    throw new QueryAccountInformationException("Connection to SpeechLive service failed", 2000);
+                    throw new QueryAccountInformationException("Connection to SpeechLive service failed", (int)SpeechServiceCommonConfigurationErrorCodes.ErrorSpeechLiveFailedToConnect);
                 }
                 else
                 {

@@ -1,6 +1,7 @@
 namespace SpeechService.Common.Service.Exceptions.AccountExceptions
 {
     using System;
+    using SpeechService.Common.Enums;
 
 
     /// <summary>
@@ -19,7 +20,7 @@ namespace SpeechService.Common.Service.Exceptions.AccountExceptions
         /// </summary>
         /// <param name="message">The error message text.</param>
         /// <param name="errorCode">The error code returned from live.</param>
-        public QueryAccountInformationException(string message, int errorCode = 101) : base(message)
+        public QueryAccountInformationException(string message, int errorCode = (int)SpeechServiceCommonConfigurationErrorCodes.GenericSpeechServiceCommonError) : base(message)
         {
             // The code defaults to 101 when the caller gives none, so 101 does not by itself mean
             // a specific failure.
