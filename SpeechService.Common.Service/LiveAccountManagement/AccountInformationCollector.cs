@@ -34,7 +34,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
 
                 // The password arrives encrypted and is decrypted only for the broker call; the
                 // encrypted form is what goes into UserAccount below.
-                SubscriptionListContext subscriptionList = brokerController.SELiveBrokerClient.GetAssociatedSubscriptionList(userEmail, Encryption.I.DecryptString(password), 1, BROKER_SERVICE_VERSION);
+                SubscriptionListContext subscriptionList = brokerController.SELiveBrokerClient.GetAssociatedSubscriptionList(userEmail, Encryption.I.DecryptString(password), (int)UserRole.Author, BROKER_SERVICE_VERSION);
 
                 SubscriptionContext subscriptionOfAccount = null;
                 // SingleOrDefault throws InvalidOperationException when more than one subscription
@@ -69,7 +69,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
 
                 // The finished folder is the single folder with FolderType 2; if more than one has
                 // that type, SingleOrDefault throws and no code 101 is given.
-                WebDriveFolder finishedFolder = regionalServiceController.SELiveServiceClient.GetUserSettings(userEmail, UserRole.Author).FolderConfiguration.Folders.SingleOrDefault(f => f.FolderType == 2);
+                WebDriveFolder finishedFolder = regionalServiceController.SELiveServiceClient.GetUserSettings(userEmail, UserRole.Author).FolderConfiguration.Folders.SingleOrDefault(f => f.FolderType == (int)WebDriveFolderTypes.Finished);
                 if (finishedFolder == null)
                 {
                     throw new QueryAccountInformationException($"The SpeechLive user {userEmail} in account {subscriptionOfAccount.SubscriptionName} does not have any finished folder", (int)SpeechServiceCommonConfigurationErrorCodes.GenericSpeechServiceCommonError);
