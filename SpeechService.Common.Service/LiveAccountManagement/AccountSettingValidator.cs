@@ -14,7 +14,7 @@ namespace SpeechService.Common.Service.LiveAccountManagement
 
         /// <summary>
         /// Returns the first reason the settings forbid processing a dictation in the given state.
-        /// isGroupSetting only picks between the group and group-author-account variants of each
+        /// isGroupSetting only picks between the group and service variants of each
         /// result.
         /// </summary>
         public AccountSettingValidity IsValid(Enterprise.ServiceCommon.Data.SpeechServiceSettings speechServiceSettings, bool isGroupSetting, enDictationState state, NumberOfSpeakers numberOfSpeakers, string seLiveLanguageCode6Char)
