@@ -53,7 +53,7 @@ namespace SpeechService.Impl.RestControllers.Dictations
                     CreateErrorResponse(HttpStatusCode.Unauthorized, NonLocalizedResource.ErrorUserUnauthorized, SpeechServiceDictationErrorCode.UserUnauthorized);
                 }
 
-                string dictationMgmtXml = null;
+                string dictationMgmtXmlHashInBase64 = null;
                 using (Entities dbContext = new ModelHelper().GetDBContext(DbContextCallOrigin.Service))
                 {
                     DictationRepository dictationRepository = new DictationRepository(dbContext);
@@ -62,9 +62,9 @@ namespace SpeechService.Impl.RestControllers.Dictations
                     string seeRootUncPath = settingRepository.GetSettingValue("Service.SEERootFullFolderSpec");
 
                     // validate SEE root UNC path, additionally also creating the Zentevik_SpeechWorkflowSubFolders if they doesn't exist already
-                    enWorklistUserRoleEnum platform = GetClientUserRole(value.ClientType); //  should open the subfolder as a power user otherwise the speech service cannot create missing custom Zentevik_SpeechWorkflowSubFolders on Secomnd Capture.                  
-                    SEERootSettingsRetriever seeHelper = new SEERootSettingsRetriever(seeRootUncPath, authHelper.GetWindowsUserName(), platform);
-                    SpeechServiceSettings groupConfigSettings = seeHelper.GetSpeechServiceSettings(authHelper.GetWindowsUserName(), platform);
+                    enWorklistUserRoleEnum userRole = GetClientUserRole(value.ClientType); //  should open the subfolder as a power user otherwise the speech service cannot create missing custom Zentevik_SpeechWorkflowSubFolders on Secomnd Capture.                  
+                    SEERootSettingsRetriever seeHelper = new SEERootSettingsRetriever(seeRootUncPath, authHelper.GetWindowsUserName(), userRole);
+                    SpeechServiceSettings groupConfigSettings = seeHelper.GetSpeechServiceSettings(authHelper.GetWindowsUserName(), userRole);
 
                     DICTATION dictation = dictationRepository.GetAndLockDictation(value.DictationID);
                     string dictationMgmtXmlName = value.DictationUri + ".xml";
@@ -80,9 +80,9 @@ namespace SpeechService.Impl.RestControllers.Dictations
                     }
                     try
                     {
-                        dictationMgmtXml = FileHelper.ComputeHash(dictationMgmtXmlRowFileStream).ToBase64();
+                        dictationMgmtXmlHashInBase64 = FileHelper.ComputeHash(dictationMgmtXmlRowFileStream).ToBase64();
 
-                        if (!StringHelper.compare(dictationMgmtXml, value.LocalHashInBase64, true))
+                        if (!StringHelper.compare(dictationMgmtXmlHashInBase64, value.LocalHashInBase64, true))
                         {
                             CreateErrorResponse(HttpStatusCode.BadRequest, NonLocalizedResource.ErrorDictationXmlHashMismatch, SpeechServiceDictationErrorCode.DictationXmlHashMismatch);
                         }
@@ -95,13 +95,13 @@ namespace SpeechService.Impl.RestControllers.Dictations
                         }
 
                         // validate if language and #speakers is inside entitlement AND requested state is supported
-                        SpeechLiveServiceRejectItem reportString = ValidateSpeechLiveServiceSettings(settingRepository, groupConfigSettings, value);
-                        if (reportString != null)
+                        SpeechLiveServiceRejectItem rejectItem = ValidateSpeechLiveServiceSettings(settingRepository, groupConfigSettings, value);
+                        if (rejectItem != null)
                         {
-                            dictationInformation.SELiveLastDictationErrorCode = (int)reportString.ErrorCode;
-                            dictationInformation.SELiveLastDictationErrorText = reportString.ErrorText;
+                            dictationInformation.SELiveLastDictationErrorCode = (int)rejectItem.ErrorCode;
+                            dictationInformation.SELiveLastDictationErrorText = rejectItem.ErrorText;
                             dictationInformation.Save();
-                            CreateErrorResponse(HttpStatusCode.BadRequest, reportString.ErrorText, SpeechServiceDictationErrorCode.DictationSELiveSettingError);
+                            CreateErrorResponse(HttpStatusCode.BadRequest, rejectItem.ErrorText, SpeechServiceDictationErrorCode.DictationSELiveSettingError);
                         }
 
                         // For a dictation in the queue, resaving the same xml does not change the local queue state and
@@ -152,9 +152,9 @@ namespace SpeechService.Impl.RestControllers.Dictations
                         // No more writes to the DictationMgmt.XML because that will be prohibited by the ADSpeechService user
                         // The local DB will be updated with the xml file hash, so that SEE will recognize that the state of the dictation
                         // is being changed again by the other user. The hash is that of the content saved below.
-                        dictationMgmtXml = FileHelper.ComputeHash(new MemoryStream(dictationInformation.GetXmlContent())).ToBase64();
+                        dictationMgmtXmlHashInBase64 = FileHelper.ComputeHash(new MemoryStream(dictationInformation.GetXmlContent())).ToBase64();
 
-                        DictationDBHelper.InsertOrUpdateDictationInDB(dictationRepository, value, authHelper.GetWindowsUserName(), dictationMgmtXml);
+                        DictationDBHelper.InsertOrUpdateDictationInDB(dictationRepository, value, authHelper.GetWindowsUserName(), dictationMgmtXmlHashInBase64);
 
                         // Saving the DictationMgmt.XML to disk so that wfsmanager can be informed about the new state via the foreign key watcher.
                         dictationInformation.Save();
