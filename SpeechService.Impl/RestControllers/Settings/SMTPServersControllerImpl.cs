@@ -95,8 +95,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                 {
                     ValidationResultsAfterDeserialize.ValidationStepResults.Add(validationStepResult);
                 }
-                var response = CreateValidationErrorResponse(ValidationResultsAfterDeserialize);
-                return response;
+                return CreateValidationErrorResponse(ValidationResultsAfterDeserialize);
             }
 
             // Verification successful! Save the settings in the repository and exit
