@@ -278,15 +278,15 @@ namespace SpeechService.Impl.RestControllers.Settings
                 if (e is QueryAccountInformationException)
                 {
                     var queryErrorExc = (QueryAccountInformationException)e;
-                    SpeechServiceErrorResponse errorResponse1 = new SpeechServiceErrorResponse((SpeechServiceCommonConfigurationErrorCodes)queryErrorExc.ErrorCode, GetErrorText(queryErrorExc));
-                    return CreateCustomErrorHttpResponse(errorResponse1);
+                    SpeechServiceErrorResponse queryErrorResponse = new SpeechServiceErrorResponse((SpeechServiceCommonConfigurationErrorCodes)queryErrorExc.ErrorCode, GetErrorText(queryErrorExc));
+                    return CreateCustomErrorHttpResponse(queryErrorResponse);
                 }
                 if (e is LiveAccountNotFoundException)
                 {
                     return CreateGoneResponse();
                 }
-                SpeechServiceErrorResponse errorResponse2 = new SpeechServiceErrorResponse(SpeechServiceCommonConfigurationErrorCodes.GenericSpeechServiceCommonError, e.Message);
-                return CreateCustomErrorHttpResponse(errorResponse2);
+                SpeechServiceErrorResponse errorResponse = new SpeechServiceErrorResponse(SpeechServiceCommonConfigurationErrorCodes.GenericSpeechServiceCommonError, e.Message);
+                return CreateCustomErrorHttpResponse(errorResponse);
             }
         }
 
