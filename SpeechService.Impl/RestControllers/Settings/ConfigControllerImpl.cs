@@ -111,7 +111,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                     // that one exists, and an empty password stays empty.
                     if (!string.IsNullOrEmpty(essSettings.EmailNotificationSettings.SMTPServerSettings.AuthenticationPassword))
                     {
-                        essSettings.EmailNotificationSettings.SMTPServerSettings.AuthenticationPassword = "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n";
+                        essSettings.EmailNotificationSettings.SMTPServerSettings.AuthenticationPassword = AccountSettings.PasswordPlaceholder;
                     }
                     Trace.Log("Done.");
 

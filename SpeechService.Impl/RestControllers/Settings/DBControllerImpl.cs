@@ -35,7 +35,7 @@ namespace SpeechService.Impl.RestControllers.Settings
             {
                 // This placeholder means the client left the password unchanged, so the one
                 // already in the stored connection string is reused.
-                if (databaseConnectionSettings.Password == "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n")
+                if (databaseConnectionSettings.Password == AccountSettings.PasswordPlaceholder)
                 {
                     databaseConnectionSettings.Password = DatabaseConnectionSettings.CreateFromConnectionString(
                             Encryption.I.DecryptString(DbConfigFileManager.I.ReadEncryptedConnectionString()), ConnectionStringPasswordType.CleartextAndDevText)

@@ -86,7 +86,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                 {
                     //if sentinel is received for pwd, use existing pwd from db
                     //(UI cannot receive pwd, so a sentinel sequence is used)
-                    if (StringHelper.compare(deserializedJsonContent.Password, "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n", true))
+                    if (StringHelper.compare(deserializedJsonContent.Password, AccountSettings.PasswordPlaceholder, true))
                     {
                         using (var ctx = new ModelHelper().GetDBContext(DbContextCallOrigin.SE_WSI))
                         {
@@ -266,7 +266,7 @@ namespace SpeechService.Impl.RestControllers.Settings
                 }
 
                 //do not copy encrypted Password to ResponseContent
-                speechLiveAccount.Password = "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n";
+                speechLiveAccount.Password = AccountSettings.PasswordPlaceholder;
                 // The success status comes from the caller: Created for POST, OK for PUT.
                 return CreateSuccessResponse(getSuccessStatusCode(), speechLiveAccount);
             }

@@ -38,7 +38,7 @@ namespace SpeechService.Impl.RestControllers.Settings
             {
                 // The sentinel means the password is unchanged. The stored encrypted password is
                 // decrypted so the server test can use it.
-                if (newSMTPServerSettings.AuthenticationPassword == "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n")
+                if (newSMTPServerSettings.AuthenticationPassword == AccountSettings.PasswordPlaceholder)
                 {
                     SMTPServerSettings currentSMTPServerSettings = null;
                     using (var ctx = new ModelHelper().GetDBContext(DbContextCallOrigin.SE_WSI))
@@ -124,7 +124,7 @@ namespace SpeechService.Impl.RestControllers.Settings
             //don't provide cleartext authentication password, if not not empty
             if (!string.IsNullOrWhiteSpace(newSMTPServerSettings.AuthenticationPassword))
             {
-                newSMTPServerSettings.AuthenticationPassword = "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n";
+                newSMTPServerSettings.AuthenticationPassword = AccountSettings.PasswordPlaceholder;
             }
 
             return CreateSuccessResponse(HttpStatusCode.OK, newSMTPServerSettings);

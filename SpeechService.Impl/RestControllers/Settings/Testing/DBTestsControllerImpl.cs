@@ -62,7 +62,7 @@ namespace SpeechService.Impl.RestControllers.Settings.Testing
                 DatabaseConnectionSettings receivedStettings = deserializeResult.DeserializedJsonPayload;
                 // A placeholder password means the client did not change it. The stored password
                 // is read from the encrypted connection string in the config file.
-                if (receivedStettings.Password == "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n")
+                if (receivedStettings.Password == AccountSettings.PasswordPlaceholder)
                 {
                     receivedStettings.Password = DatabaseConnectionSettings.CreateFromConnectionString(Encryption.I.DecryptString(DbConfigFileManager.I.ReadEncryptedConnectionString()), ConnectionStringPasswordType.CleartextAndDevText).Password;
                 }

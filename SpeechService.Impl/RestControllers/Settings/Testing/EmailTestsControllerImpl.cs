@@ -65,7 +65,7 @@ namespace SpeechService.Impl.RestControllers.Settings.Testing
                     // Need to decrypt the password? (9023497)
 
                     // Is the password placeholder character present?
-                    if (settings.AuthenticationPassword == "\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n")
+                    if (settings.AuthenticationPassword == AccountSettings.PasswordPlaceholder)
                     {
                         // Yes - then need to reuse old setting from DB, if present
                         String value = null;
