@@ -56,7 +56,7 @@ namespace SpeechService.Impl.Testing
 
                 // Any single step reporting "FAIL" turns the whole response into the failure
                 // response; other step results do not.
-                return testResults.Any(r => r.StepResult == "FAIL")
+                return testResults.Any(r => r.StepResult == TestStepResult.Fail)
                     ? TestHelper.GetFailureResponse(testResults, ServiceName)
                     : TestHelper.GetSuccessResponse(testResults, ServiceName);
             }
