@@ -279,7 +279,7 @@ namespace SpeechService.Impl.RestControllers.Settings
         }
 
         /// <summary>
-        /// Not used in these files; it answers 410 for a missing live account.
+        /// Answers 410 for a missing live account.
         /// </summary>
         internal HttpResponseMessage CreateGoneResponse()
         {
