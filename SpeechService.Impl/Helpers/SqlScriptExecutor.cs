@@ -48,10 +48,10 @@ namespace SpeechService.Impl.Helpers
                                     OpenConnectionWithRetry(conn);
                                 }
 
-                                using (SqlCommand dropFederationCommand = new SqlCommand(s, conn))
+                                using (SqlCommand sqlCommand = new SqlCommand(s, conn))
                                 {
-                                    dropFederationCommand.CommandTimeout = 120;
-                                    dropFederationCommand.ExecuteNonQuery();
+                                    sqlCommand.CommandTimeout = 120;
+                                    sqlCommand.ExecuteNonQuery();
                                 }
                             }
                         }
