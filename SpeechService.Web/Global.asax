@@ -1,1 +1,1 @@
-<%@ Application Codebehind="SE_SpeechService.Web.Startup.cs" Inherits="SpeechService.Web.WebApiApplication" Language="C#" %>
+<%@ Application Codebehind="Global.asax.cs" Inherits="SpeechService.Web.WebApiApplication" Language="C#" %>
