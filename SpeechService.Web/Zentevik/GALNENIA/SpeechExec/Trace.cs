@@ -58,10 +58,8 @@ namespace Zentevik.GALNENIA.SpeechExec
 
         private static string GetSensitiveInformation()
         {
-            var result = $"{System.Environment.NewLine}Workstation   : {System.Environment.MachineName}" +
+            return $"{System.Environment.NewLine}Workstation   : {System.Environment.MachineName}" +
                          $"{System.Environment.NewLine}User name     : {System.Environment.UserDomainName}\\{System.Environment.UserName}";
-
-            return result;
         }
 
         #endregion
