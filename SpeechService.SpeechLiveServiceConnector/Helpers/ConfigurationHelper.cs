@@ -12,7 +12,6 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
         public static int GetSettingIntValue(string settingID, int fallbackValue, Entities context=null)
         {
             Zentevik.GALNENIA.SpeechExec.Trace.LogEnter(nameof(ConfigurationHelper), nameof(GetSettingIntValue));
-            int ret = fallbackValue;
             try
             {
                 // Without a caller's context, one is created and disposed for this single read.
@@ -29,7 +28,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
             catch
             {
             }
-            return ret;
+            return fallbackValue;
         }
 
     }
