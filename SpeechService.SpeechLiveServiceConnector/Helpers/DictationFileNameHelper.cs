@@ -11,9 +11,7 @@ namespace SpeechService.SpeechLiveServiceConnector.Helpers
 
             // Resolves under the profile of the account running the process, so it differs between
             // console and service runs.
-            string tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"SEE_ESS");
-
-            return tempPath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"SEE_ESS");
         }
     }
 }
