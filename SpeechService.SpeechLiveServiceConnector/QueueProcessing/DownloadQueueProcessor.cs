@@ -38,8 +38,7 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
             int lastUpdateTimeoutMinutes = ConfigurationHelper.GetSettingIntValue("DownloadQueueProcessor.LastUpdateTimeoutMinutes", 5);
             // Jobs whose last update is older than the timeout (default 5 minutes) count as timed
             // out and are picked up again.
-            var job = context.GetFirstNotYetStartedOrTimedOutDownloadJob(DateTime.UtcNow.AddMinutes(-lastUpdateTimeoutMinutes)).SingleOrDefault();
-            return job; 
+            return context.GetFirstNotYetStartedOrTimedOutDownloadJob(DateTime.UtcNow.AddMinutes(-lastUpdateTimeoutMinutes)).SingleOrDefault();
         }
 
         protected override Task PerformAction(Entities context, IWorkerObject workerObject)
@@ -52,7 +51,7 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
 
             // The task is returned unstarted; the caller attaches its continuation before starting
             // it.
-            var task = new Task(() =>
+            return new Task(() =>
             {
                 try
                 {
@@ -65,8 +64,6 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                     context.Dispose();
                 }
             });
-
-            return task;
         }
 
         private void ProcessJob(Entities context, DICTATION job)
