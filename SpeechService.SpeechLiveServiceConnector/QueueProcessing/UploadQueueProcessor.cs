@@ -66,7 +66,7 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
             DICTATION job = (DICTATION)workerObject;
 
             // Returned unstarted; the caller attaches its continuation before starting it.
-            var task = new Task(() =>
+            return new Task(() =>
             {
                 try
                 {
@@ -77,8 +77,6 @@ namespace SpeechService.SpeechLiveServiceConnector.QueueProcessing
                     context.Dispose();
                 }
             });
-
-            return task;
         }
 
         private void ProcessJob(Entities context, DICTATION job)
