@@ -11,7 +11,7 @@ using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 namespace SpeechService.Tests.Configuration
 {
     /// <summary>
-    /// W4 PUT /config/db, W5 POST /config/tests/dbtests and the rules they rest on.
+    /// PUT /config/db, POST /config/tests/dbtests and the rules they rest on.
     /// </summary>
     [Collection(ConfiguredStackCollection.Name)]
     public class DatabaseConfigTests

@@ -14,7 +14,7 @@ using Zentevik.GALNENIA.SpeechExec.Core;
 namespace SpeechService.Tests.Configuration
 {
     /// <summary>
-    /// W7 POST /config/tests/emailtests, W8 PUT /config/smtpservers and S6's notification mails, against
+    /// POST /config/tests/emailtests, PUT /config/smtpservers and the service's notification mails, against
     /// an SMTP sink on a port of these tests.
     /// </summary>
     [Collection(ConfiguredStackCollection.Name)]

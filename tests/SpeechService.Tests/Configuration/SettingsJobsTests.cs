@@ -11,7 +11,8 @@ using Xunit;
 namespace SpeechService.Tests.Configuration
 {
     /// <summary>
-    /// W3 GET /config, W6, W9, W11, W12, W14 GET /test and the sign-in, through the started web app.
+    /// GET /config, PUT /config/emailsettings, /config/administratoremails, PUT /config/seeroot,
+    /// PUT /config/speechservice, GET /test and the sign-in, through the started web app.
     /// </summary>
     [Collection(ConfiguredStackCollection.Name)]
     public class SettingsJobsTests
