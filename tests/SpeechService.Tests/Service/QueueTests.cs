@@ -108,7 +108,7 @@ namespace SpeechService.Tests.Service
         string NewDictation(string name, bool withAudio = true) => ServiceProcess.WriteDictation(Path.Combine(service.Folder, "dictations"), name, withAudio);
 
         /// <summary>
-        /// S3 -> S4 -> S5 for one dictation queued through POST /dictations.
+        /// Upload, state refresh and download for one dictation queued through POST /dictations.
         /// </summary>
         [Fact]
         public void QueuedDictationIsUploadedFinishedRefreshedDownloadedAndPutBackBesideIt()
@@ -116,7 +116,7 @@ namespace SpeechService.Tests.Service
             string audio = NewDictation("walk");
             Guid id = ServiceProcess.Queue(audio);
 
-            // S3: uploaded (encrypted, decrypted again by the stand-in) to the account's finished folder.
+            // Uploaded (encrypted, decrypted again by the stand-in) to the account's finished folder.
             Stack.WaitUntil(() => ServiceProcess.Row(id)?.LocalQueueState == (int)SpeechServiceQueueState.Uploaded, 30, "the upload");
             DICTATION row = ServiceProcess.Row(id);
             Assert.Equal(1001, row.LiveAccountID);
@@ -125,7 +125,7 @@ namespace SpeechService.Tests.Service
             Assert.Equal(File.ReadAllBytes(audio), File.ReadAllBytes(Path.Combine(uploaded, "walk.dss")));
             Assert.Equal(enDictationState.QUEUED_FOR_TRANSCRIPTION, new DictationInformation(Path.Combine(uploaded, "walk.dss.xml")).State);
 
-            // Finished at the stand-in by a dropped document; S4 refreshes it, S5 downloads it, over the
+            // Finished at the stand-in by a dropped document; the state refresh sees it, the download takes it, over the
             // download file an interrupted run left behind.
             string working = Path.Combine(new DictationFileNameHelper().GetSpeechServiceTempRootPath(), id.ToString());
             Directory.CreateDirectory(working);
@@ -142,7 +142,7 @@ namespace SpeechService.Tests.Service
         }
 
         /// <summary>
-        /// S3: a dictation the account cannot take (3 speakers, the account has no multi-speaker
+        /// A dictation the account cannot take (3 speakers, the account has no multi-speaker
         /// transcription) goes back to its owner with the reject reason.
         /// </summary>
         [Fact]
@@ -160,7 +160,7 @@ namespace SpeechService.Tests.Service
         }
 
         /// <summary>
-        /// S3/S6: every failed upload counts; the third one mails each admin in the admin's language.
+        /// Every failed upload counts; the third one mails each admin in the admin's language.
         /// </summary>
         [Fact]
         public void ThirdFailedUploadMailsTheAdminsInTheirLanguages()
@@ -180,7 +180,7 @@ namespace SpeechService.Tests.Service
         }
 
         /// <summary>
-        /// S5/S6: an uploaded dictation whose local file is gone cannot take its document; every try
+        /// An uploaded dictation whose local file is gone cannot take its document; every try
         /// counts and the third mails each admin, with the reason, in the admin's language.
         /// </summary>
         [Fact]
@@ -213,7 +213,7 @@ namespace SpeechService.Tests.Service
         }
 
         /// <summary>
-        /// S4: uploaded dictations SpeechLive no longer knows, or queued too long, are dequeued as errors,
+        /// Uploaded dictations SpeechLive no longer knows, or queued too long, are dequeued as errors,
         /// though one before them has lost its local dictation.
         /// </summary>
         [Fact]

@@ -21,7 +21,7 @@ namespace SpeechService.Tests.Service
         }
 
         /// <summary>
-        /// S1: the configuration checker waits for the database; once it answers, the account cache
+        /// The configuration checker waits for the database; once it answers, the account cache
         /// updater and the upload, download and state refresh workers run; ENTER stops the exe.
         /// </summary>
         [Fact]
