@@ -60,10 +60,10 @@ namespace Zentevik.GALNENIA.SpeechExec
                             + Environment.NewLine
                             + "File version  : " + an.Version.ToString()
                             + string.Format("{0}OS            : {1}, {2}", Environment.NewLine, Environment.OSVersion, OSFriendlyNameHelper.FriendlyName)
-                            + (GetSensitiveInformation())
+                            + GetSensitiveInformation()
                             + string.Format("{0}DPI scaling   : {1}%", Environment.NewLine, (int)(DpiHelper.GetScaleFactor(false) * 100))
                             + Environment.NewLine +
-                            "*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-\n"; ;
+                            "*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-*-\n";
                 }
             }
             catch
@@ -159,7 +159,7 @@ namespace Zentevik.GALNENIA.SpeechExec
                 return;
             }
             StartupTimeLogFlag.AssemblyInfoHasBeenLogged = true;
-            if ((ModuleLogger != null))
+            if (ModuleLogger != null)
             {
                 // Fatal is used so the startup block gets through any level filter that lets the
                 // triggering message through.
@@ -169,7 +169,7 @@ namespace Zentevik.GALNENIA.SpeechExec
 
         private static void innerLogInfo(String message)
         {
-            if ((ModuleLogger != null))
+            if (ModuleLogger != null)
             {
                 ModuleLogger.Info(message);
             }
@@ -177,7 +177,7 @@ namespace Zentevik.GALNENIA.SpeechExec
 
         private static void innerLogDebug(String message)
         {
-            if ((ModuleLogger != null))
+            if (ModuleLogger != null)
             {
                 ModuleLogger.Debug(message);
             }
