@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using SpeechService.Common.Data;
+using SpeechService.Common.Service.Common;
 using SpeechService.Common.Service.DataAccess;
 using SpeechService.Common.Service.Model.Data;
 using SpeechService.Tests.LiveAccounts;
@@ -119,7 +120,7 @@ namespace SpeechService.Tests.Dictations
             Assert.Equal("Bob Author", xml.GetStringPropertyValue("EnterpriseQueuedByUserFriendlyName"));
             Assert.Equal(Zentevik.GALNENIA.SpeechExec.DictController.DictationType.Asynchronous, new DictationInformation(ts + ".xml").DictationType);
             DICTATION row = Row(first);
-            Assert.Equal(1, row.LocalQueueState);
+            Assert.Equal((int)SpeechServiceQueueState.Queued, row.LocalQueueState);
             Assert.Equal(sr, row.LocalFullFileSpec);
             Assert.Equal(Stack.Author, row.LocalQueuedByUserName);
             Assert.Equal(Hash(sr), row.LocalXmlFileHashInBase64);
@@ -195,7 +196,7 @@ namespace SpeechService.Tests.Dictations
             Assert.Equal(HttpStatusCode.OK, Post(id, audio, SR, "eng-USA").StatusCode);
             using (Entities context = db.Open())
             {
-                context.DICTATIONs.Single(d => d.LiveDictationID == id).LocalQueueState = 2;
+                context.DICTATIONs.Single(d => d.LiveDictationID == id).LocalQueueState = (int)SpeechServiceQueueState.Uploaded;
                 context.SaveChanges();
             }
             Result(Delete(id), HttpStatusCode.BadRequest, SpeechServiceDictationErrorCode.DictationAlreadyProcessed);

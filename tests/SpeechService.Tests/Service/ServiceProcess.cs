@@ -11,6 +11,7 @@ using SpeechService.Common.Service.DataAccess.Repositories;
 using SpeechService.Common.Service.Model;
 using SpeechService.Common.Service.Model.Data;
 using Xunit;
+using Zentevik.GALNENIA.SpeechExec.DictController;
 
 namespace SpeechService.Tests.Service
 {
@@ -120,7 +121,7 @@ namespace SpeechService.Tests.Service
             var dictation = new NewSpeechServiceDictation
             {
                 DictationID = id, DictationUri = audio, ClientType = SpeechServiceClientType.SpeechClient,
-                RequestedState = 7, NumberOfSpeakers = numberOfSpeakers, LocalHashInBase64 = hash
+                RequestedState = (int)enDictationState.QUEUED_FOR_TRANSCRIPTION, NumberOfSpeakers = numberOfSpeakers, LocalHashInBase64 = hash
             };
             string body = Newtonsoft.Json.JsonConvert.SerializeObject(dictation);
             HttpResponseMessage response = Stack.Send(HttpMethod.Post, "dictations", body, user: Stack.Author, password: Stack.AuthorPassword);
